@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEditor;
 
 
 namespace VacuumShaders.MeshMaterializer

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using VacuumShaders.SurfaceCurvature;
 
 namespace VacuumShaders.MeshMaterializer
 {
@@ -92,7 +91,7 @@ namespace VacuumShaders.MeshMaterializer
 					int[] originalTriangles = _originalMesh.GetTriangles(a);
 					for(int i = 0; i < originalTriangles.Length; i += 3)
 					{
-						if(mmIndirectLighting.samplingType == SAMPLING_TYPE.NoSampling)
+						if(mmIndirectLighting.samplingType == MMData_IndirectLighting.SAMPLING_TYPE.Smooth)
 						{
 							colorsList.Add(colors_IndirectLighting[originalTriangles[i]]);
 							colorsList.Add(colors_IndirectLighting[originalTriangles[i+1]]);
@@ -100,7 +99,7 @@ namespace VacuumShaders.MeshMaterializer
 						}
 						else
 						{
-							// With any sampling type other than NoSampling, the three corners
+							// With any sampling type other than Smooth, the three corners
 							// share their average. For example, red values 0.3, 0.6 and 0.9 give
 							// 0.6 on each corner.
 							Color col_Temp = colors_IndirectLighting[originalTriangles[i]] + colors_IndirectLighting[originalTriangles[i+1]] + colors_IndirectLighting[originalTriangles[i+2]];
@@ -630,7 +629,7 @@ namespace VacuumShaders.MeshMaterializer
 									// corner order that CopyMeshAsFlat gives its vertices.
 									float chV = channelValues_Displace[tr] / finalValue_Displace;
 									
-									if(mmMeshDisplace.saveChannel == MMData_MeshDisplace.SAVE_CHANNEL.Mask)finalColors[tr] *= new Color(chV, chV, chV, 1);
+									if(mmMeshDisplace.saveChannel == MMData_MeshDisplace.SAVE_CHANNEL.Red)finalColors[tr] *= new Color(chV, chV, chV, 1);
 									else                                                                    finalColors[tr] *= new Color(    1,     1,     1, chV);
 									
 									hasVec[tr] = 1;
@@ -646,7 +645,7 @@ namespace VacuumShaders.MeshMaterializer
 
 			#region Linear Color Space
 
-			// Color.linear converts only RGB. A displace value saved to the Mask channel is
+			// Color.linear converts only RGB. A displace value saved to the Red channel is
 			// therefore converted too, while one saved to alpha keeps its value.
 			if(QualitySettings.activeColorSpace == ColorSpace.Linear)
 				for(int i = 0; i < finalColors.Count; i++)finalColors[i] = finalColors[i].linear;

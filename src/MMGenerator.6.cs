@@ -174,7 +174,7 @@ namespace VacuumShaders.MeshMaterializer
                             colorValue = 1 + (colorValue - 1) * dirtColor.a;
                         }
 
-                        if (mmAmbientOcclusion.saveChannel == MMData_AmbientOcclusion.SAVE_CHANEL.RGB)
+                        if (mmAmbientOcclusion.saveChannel == MMData_AmbientOcclusion.SAVE_CHANNEL.RGB)
                         {
                             //comes from dirt?
                             if (aoDirtTextureCanBeBaked)
@@ -654,11 +654,11 @@ namespace VacuumShaders.MeshMaterializer
             if (terrainAmbientOcclussionTexture != null)
             {
                 // SetPixels below needs ary to hold width * height colours, one per vertex.
-                terrainAmbientOcclussionTexture.Resize(mmTerrainToMesh.vertexCountVertical, mmTerrainToMesh.vertexCountHorizontal, TextureFormat.ARGB32, false);
+                terrainAmbientOcclussionTexture.Resize(mmTerrainToMesh.vertexCountHorizontal, mmTerrainToMesh.vertexCountVertical, TextureFormat.ARGB32, false);
             }
             else
             {
-                terrainAmbientOcclussionTexture = new Texture2D(mmTerrainToMesh.vertexCountVertical, mmTerrainToMesh.vertexCountHorizontal, TextureFormat.ARGB32, false);
+                terrainAmbientOcclussionTexture = new Texture2D(mmTerrainToMesh.vertexCountHorizontal, mmTerrainToMesh.vertexCountVertical, TextureFormat.ARGB32, false);
             }
             terrainAmbientOcclussionTexture.wrapMode = TextureWrapMode.Clamp;
             terrainAmbientOcclussionTexture.SetPixels(ary);

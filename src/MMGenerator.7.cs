@@ -240,7 +240,7 @@ namespace VacuumShaders.MeshMaterializer
 
 
             // A CubeMap solver with no cubemap assigned falls back to the flat sky color.
-            if (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.Constant || (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.CubeMap && _indirectLighting.cubeMap == null))
+            if (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.SolidColor || (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.CubeMap && _indirectLighting.cubeMap == null))
             {
                 Color[] _color = new Color[_vertices.Length];
                 for (int c = 0; c < _vertices.Length; c++) _color[c] = _indirectLighting.skyColor;
@@ -605,7 +605,7 @@ namespace VacuumShaders.MeshMaterializer
                     // Hits nearer than GetMinRange are ignored so the ray does not count the
                     // surface it starts on. A kept hit adds more the closer it is: distance 0.25
                     // with range 1 adds 0.75, and a hit at or beyond range adds 0.
-                    if (_meshCollider.Raycast(new Ray(_vertex_Pos - (reflect * 0.1f), dir_TO_SELECT), out hitData, Vector3.Magnitude(_vertex_Pos + dir_TO_SELECT)) && hitData.distance > MMData_AmbientOcclusion.GetMinRange())
+                    if (_meshCollider.Raycast(new Ray(_vertex_Pos - (reflect * 0.1f), dir_TO_SELECT), out hitData, Vector3.Magnitude(dir_TO_SELECT)) && hitData.distance > MMData_AmbientOcclusion.GetMinRange())
                     {
                         value += Mathf.Clamp01(1 - (hitData.distance / _mmAmbientOcclusion.range));
                     }

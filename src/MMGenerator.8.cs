@@ -187,7 +187,7 @@ namespace VacuumShaders.MeshMaterializer
                     // The origin is pulled back by a tenth of the reflected direction. Hits no
                     // farther than the minimum range are ignored, so faces at the starting vertex
                     // do not count.
-                    if (collider.Raycast(new Ray(origPos - reflectPod * 0.1f, shootPodRot), out hit, Vector3.Magnitude(origPos + shootPodRot)))
+                    if (collider.Raycast(new Ray(origPos - reflectPod * 0.1f, shootPodRot), out hit, Vector3.Magnitude(shootPodRot)))
                     {
                         if (hit.distance > MMData_MeshThickness.GetMinRange())
                         {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 
 
 namespace VacuumShaders.MeshMaterializer
@@ -7,7 +6,7 @@ namespace VacuumShaders.MeshMaterializer
 	/// <summary>
 	/// Does generation of mesh data for MeshMaterializer
 	/// </summary>
-	public static class MMGenerator
+	public static partial class MMGenerator
 	{
 		//Converion info enum
 		public enum CONVERTION_INFO

@@ -101,7 +101,7 @@ namespace VacuumShaders
 			                highIndex += _vertexCountHorizontal + 2 + 1;
 			                for (int j = 0; j < _vertexCountHorizontal + 2; j++)
 			                {
-			                    // Keep this corner order. The Smooth relink in
+			                    // Keep this corner order. The Original relink in
 			                    // GenerateTerrainFinalChunks rebuilds triangles in exactly this
 			                    // pattern, and normals follow the winding.
 			                    _triangleIndex.Add(lowIndex + j);
@@ -188,7 +188,7 @@ namespace VacuumShaders
 			    }
 			    
 			    bool _keepColor = true;
-			    if (mmOptimize.isEnabled && mmOptimize.saveUV == false)
+			    if (mmOptimize.isEnabled && mmOptimize.saveColor == false)
 			    {
 			        _keepColor = false;
 			    }
@@ -258,7 +258,7 @@ namespace VacuumShaders
 			                    _ao = 1.0f - ((1.0f - _ao) *  _aoDirtTextPixclColor.a);
 			                }
 			            
-			                if (mmAmbientOcclusion.saveChannel == MMData_AmbientOcclusion.SAVE_CHANNEL.Color)
+			                if (mmAmbientOcclusion.saveChannel == MMData_AmbientOcclusion.SAVE_CHANNEL.RGB)
 			                {
 			                    if (aoDirtTextureCanBeBaked == true)
 			                    {
@@ -685,9 +685,9 @@ namespace VacuumShaders
 			    // Both trimming lists are built from mmTerrainToMesh counts. They assume the mesh
 			    // came from GenerateTerrainChunkGrid with the same counts and an extra ring of one
 			    // vertex on every side.
-			    if (mmSurfaceInfo.surfaceType == MMData_SurfaceInfo.SURFACE_TYPE.Smooth)
+			    if (mmSurfaceInfo.surfaceType == MMData_SurfaceInfo.SURFACE_TYPE.Original)
 			    {
-			        // Smooth path. This list holds vertex indices of the border ring, in ascending
+			        // Original path. This list holds vertex indices of the border ring, in ascending
 			        // order: the whole first row (H+2), the first and last vertex of each of the
 			        // Vv middle rows, then the whole last row. Total 2H+2Vv+4. For H=Vv=4 that is
 			        // 20 of 36 vertices, leaving a 4x4 grid.
@@ -835,7 +835,7 @@ namespace VacuumShaders
 			    }
 			    
 			    //Triangle/Vertex index relink
-			    if (mmSurfaceInfo.surfaceType == MMData_SurfaceInfo.SURFACE_TYPE.Smooth)
+			    if (mmSurfaceInfo.surfaceType == MMData_SurfaceInfo.SURFACE_TYPE.Original)
 			    {
 			        // Vertex at old row r, column c (stride H+2) becomes new index (r-1)*H +
 			        // (c-1), with H = vertexCountHorizontal. The difference is 2r+H+1, so H+3 for

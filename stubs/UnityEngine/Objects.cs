@@ -1,0 +1,391 @@
+// Stand-in for the Unity engine (UnityEngine), which can't run here: objects, game objects,
+// components, transforms, renderers, the mesh collider's ray cast and a camera that draws
+// nothing, with only the members that the library, the example and the tests call; see
+// README.md.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        bool destroyed;
+
+        public virtual string name { get; set; }
+        public HideFlags hideFlags { get; set; }
+
+        public static void DestroyImmediate(Object _obj)
+        {
+            DestroyImmediate(_obj, false);
+        }
+
+        /// <summary>
+        /// Null and already destroyed objects are let through.
+        /// </summary>
+        public static void DestroyImmediate(Object _obj, bool _allowDestroyingAssets)
+        {
+            if (_obj == null)
+            {
+                return;
+            }
+            _obj.destroyed = true;
+            _obj.OnDestroy();
+        }
+
+        /// <summary>
+        /// Only meshes can be copied here; the copy is deep.
+        /// </summary>
+        public static T Instantiate<T>(T _original) where T : Object
+        {
+            T copy = (T)_original.Clone();
+            copy.name = _original.name + "(Clone)";
+            return copy;
+        }
+
+        internal virtual void OnDestroy()
+        {
+        }
+
+        internal virtual Object Clone()
+        {
+            throw new NotSupportedException("The stand-in copies meshes only.");
+        }
+
+        /// <summary>
+        /// A destroyed object equals null, as in the engine.
+        /// </summary>
+        public static bool operator ==(Object _x, Object _y)
+        {
+            bool xIsNull = ReferenceEquals(_x, null) || _x.destroyed;
+            bool yIsNull = ReferenceEquals(_y, null) || _y.destroyed;
+
+            if (xIsNull || yIsNull)
+            {
+                return xIsNull && yIsNull;
+            }
+            return ReferenceEquals(_x, _y);
+        }
+
+        public static bool operator !=(Object _x, Object _y) => !(_x == _y);
+        public override bool Equals(object _other) => ReferenceEquals(this, _other);
+        public override int GetHashCode() => base.GetHashCode();
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string _name)
+        {
+            name = _name;
+            transform = AddComponent<Transform>();
+        }
+
+        public Transform transform { get; }
+        public int layer { get; set; }
+
+        /// <summary>
+        /// Engine components and the project's own MonoBehaviours alike.
+        /// </summary>
+        public T AddComponent<T>() where T : Component
+        {
+            T component = (T)Activator.CreateInstance(typeof(T), true);
+            component.gameObject = this;
+            components.Add(component);
+            return component;
+        }
+
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+
+        /// <summary>
+        /// This object's components, then each child's, in hierarchy order.
+        /// </summary>
+        internal void CollectComponents<T>(List<T> _result)
+        {
+            _result.AddRange(components.OfType<T>());
+            foreach (Transform child in transform.children)
+            {
+                child.gameObject.CollectComponents(_result);
+            }
+        }
+
+        internal override void OnDestroy()
+        {
+            foreach (Transform child in transform.children.ToArray())
+            {
+                DestroyImmediate(child.gameObject);
+            }
+            foreach (Component component in components.ToArray())
+            {
+                DestroyImmediate(component);
+            }
+            transform.parent = null;
+        }
+    }
+
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+        public Transform transform => gameObject.transform;
+
+        public override string name
+        {
+            get => gameObject.name;
+            set => gameObject.name = value;
+        }
+
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+
+        /// <summary>
+        /// Nothing is inactive here, so _includeInactive changes nothing.
+        /// </summary>
+        public T[] GetComponentsInChildren<T>(bool _includeInactive)
+        {
+            List<T> result = new List<T>();
+            gameObject.CollectComponents(result);
+            return result.ToArray();
+        }
+
+        internal override void OnDestroy()
+        {
+            gameObject.components.Remove(this);
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        public bool enabled { get; set; } = true;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+    }
+
+    /// <summary>
+    /// Local position, rotation and scale, composed through the parent chain.
+    /// </summary>
+    public class Transform : Component
+    {
+        Transform parentTransform;
+        internal readonly List<Transform> children = new List<Transform>();
+
+        public Vector3 localPosition { get; set; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Vector3 localScale { get; set; } = Vector3.one;
+
+        /// <summary>
+        /// Setting it keeps the local values, so the object moves with its new parent.
+        /// </summary>
+        public Transform parent
+        {
+            get => parentTransform;
+            set
+            {
+                parentTransform?.children.Remove(this);
+                parentTransform = value;
+                value?.children.Add(this);
+            }
+        }
+
+        public Vector3 position
+        {
+            get => localToWorldMatrix.MultiplyPoint3x4(Vector3.zero);
+            set => localPosition = parent == null ? value : parent.worldToLocalMatrix.MultiplyPoint3x4(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => parent == null ? localRotation : parent.rotation * localRotation;
+            set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
+        }
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(localPosition, localRotation, localScale);
+                return parent == null ? local : parent.localToWorldMatrix * local;
+            }
+        }
+
+        internal Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.InverseTRS(localPosition, localRotation, localScale);
+                return parent == null ? local : local * parent.worldToLocalMatrix;
+            }
+        }
+
+        public Vector3 TransformPoint(Vector3 _position) => localToWorldMatrix.MultiplyPoint3x4(_position);
+
+        /// <summary>
+        /// Rotation only; scale is left out.
+        /// </summary>
+        public Vector3 TransformDirection(Vector3 _direction) => rotation * _direction;
+
+        public void LookAt(Vector3 _worldPosition)
+        {
+            rotation = Quaternion.LookRotation(_worldPosition - position, Vector3.up);
+        }
+    }
+
+    public class Renderer : Component
+    {
+        public Material[] sharedMaterials { get; set; } = new Material[0];
+        public int lightmapIndex { get; set; } = -1;
+
+        /// <summary>
+        /// xy scale, zw offset.
+        /// </summary>
+        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public class Collider : Component
+    {
+        public virtual bool Raycast(Ray _ray, out RaycastHit _hitInfo, float _maxDistance)
+        {
+            _hitInfo = new RaycastHit();
+            return false;
+        }
+    }
+
+    public sealed class MeshCollider : Collider
+    {
+        /// <summary>
+        /// A ray through the edge two triangles share hits, whichever way rounding goes.
+        /// </summary>
+        const float Edge = 1e-4f;
+
+        public Mesh sharedMesh { get; set; }
+
+        /// <summary>
+        /// The nearest hit on this collider's mesh within _maxDistance, placed by this object's
+        /// transform. A triangle is hit only from the side its normal Cross(b-a, c-a) faces.
+        /// </summary>
+        public override bool Raycast(Ray _ray, out RaycastHit _hitInfo, float _maxDistance)
+        {
+            _hitInfo = new RaycastHit();
+            if (sharedMesh == null)
+            {
+                return false;
+            }
+
+            // In local space the ray keeps its parameter, so distances stay world distances.
+            Matrix4x4 toLocal = transform.worldToLocalMatrix;
+            Vector3 origin = toLocal.MultiplyPoint3x4(_ray.origin);
+            Vector3 direction = toLocal.MultiplyVector(_ray.direction);
+            Vector3[] vertices = sharedMesh.vertexData;
+
+            bool found = false;
+            float nearest = _maxDistance;
+
+            foreach (int[] triangles in sharedMesh.subMeshes)
+            {
+                for (int i = 0; i + 2 < triangles.Length; i += 3)
+                {
+                    Vector3 a = vertices[triangles[i]];
+                    Vector3 edge1 = vertices[triangles[i + 1]] - a;
+                    Vector3 edge2 = vertices[triangles[i + 2]] - a;
+
+                    // Möller-Trumbore; a positive determinant means the ray meets the front.
+                    Vector3 p = Vector3.Cross(direction, edge2);
+                    float determinant = Vector3.Dot(edge1, p);
+                    if (determinant <= 1e-12f)
+                    {
+                        continue;
+                    }
+
+                    Vector3 fromA = origin - a;
+                    float u = Vector3.Dot(fromA, p) / determinant;
+                    if (u < -Edge || u > 1 + Edge)
+                    {
+                        continue;
+                    }
+
+                    Vector3 q = Vector3.Cross(fromA, edge1);
+                    float v = Vector3.Dot(direction, q) / determinant;
+                    if (v < -Edge || u + v > 1 + Edge)
+                    {
+                        continue;
+                    }
+
+                    float distance = Vector3.Dot(edge2, q) / determinant;
+                    if (distance >= 0 && distance <= nearest)
+                    {
+                        nearest = distance;
+                        found = true;
+                    }
+                }
+            }
+
+            _hitInfo.distance = nearest;
+            return found;
+        }
+    }
+
+    /// <summary>
+    /// Draws nothing: Render clears the target to the background colour, then sends
+    /// OnPostRender to the behaviours of its object.
+    /// </summary>
+    public sealed class Camera : Behaviour
+    {
+        public CameraClearFlags clearFlags { get; set; }
+        public Color backgroundColor { get; set; }
+        public int cullingMask { get; set; }
+        public float fieldOfView { get; set; }
+        public float nearClipPlane { get; set; }
+        public float farClipPlane { get; set; }
+        public RenderingPath renderingPath { get; set; }
+        public float aspect { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        public Rect pixelRect { get; set; }
+
+        public void Render()
+        {
+            RenderTexture previous = RenderTexture.active;
+            for (int i = 0; i < targetTexture.pixels.Length; i++)
+            {
+                targetTexture.pixels[i] = backgroundColor;
+            }
+            RenderTexture.active = targetTexture;
+
+            foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToArray())
+            {
+                MethodInfo onPostRender = behaviour.GetType().GetMethod("OnPostRender", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                onPostRender?.Invoke(behaviour, null);
+            }
+
+            RenderTexture.active = previous;
+        }
+
+        /// <summary>
+        /// There are no shaders to draw with.
+        /// </summary>
+        public void SetReplacementShader(Shader _shader, string _replacementTag)
+        {
+        }
+    }
+}

@@ -1,0 +1,302 @@
+using System.Collections.Generic;
+using System.Linq;
+using Example;
+using UnityEngine;
+using VacuumShaders.MeshMaterializer;
+using Xunit;
+
+namespace MMGeneratorTests
+{
+    public class MaterializeMeshTests : BakeTest
+    {
+        static readonly Color tint = new Color(1, 0.5f, 0.5f, 1);
+
+        // Bottom row red and green, top row blue and white.
+        static Texture2D Corners() => Scene.Texture(2, new Color(1, 0, 0), new Color(0, 1, 0), new Color(0, 0, 1), Color.white);
+
+        [Fact]
+        public void Original_ColoursEachVertexWithItsTextureSampleTimesTheTint()
+        {
+            Texture2D texture = Corners();
+            GameObject cube = Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(texture, tint));
+
+            Mesh mesh = Bake(cube, TextureAndColor());
+
+            Assert.Equal(new[] { MMGenerator.CONVERTION_INFO.Ok }, info);
+            Assert.Equal(24, mesh.vertexCount);
+            Vector2[] uv = mesh.uv;
+            for (int i = 0; i < mesh.vertexCount; i++)
+            {
+                Same(texture.GetPixelBilinear(uv[i].x, uv[i].y) * tint, mesh.colors[i]);
+            }
+        }
+
+        [Theory]
+        [InlineData(MMData_MeshTextureAndColor.BLEND_TYPE.Add, 0.9f, 1.1f, 1.3f)]
+        [InlineData(MMData_MeshTextureAndColor.BLEND_TYPE.SecondTextureAlpha, 0.425f, 0.575f, 0.725f)]
+        public void SecondTexture_BlendsWithTheMainOneByItsBlendType(MMData_MeshTextureAndColor.BLEND_TYPE _blendType, float _r, float _g, float _b)
+        {
+            Material material = Scene.Material(Scene.Texture(1, new Color(0.4f, 0.6f, 0.8f, 0.5f)), Color.white);
+            material.SetTexture("_Detail", Scene.Texture(1, new Color(0.5f, 0.5f, 0.5f, 0.25f)));
+            MMData_MeshTextureAndColor data = TextureAndColor();
+            data.texture_2_Name = "_Detail";
+            data.texture_2_blendType = _blendType;
+            data.alpha = MMData_MeshTextureAndColor.ALPHA.SeconTextureAlpha;
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), material), data);
+
+            Assert.All(mesh.colors, _color => Same(new Color(_r, _g, _b, 0.25f), _color));
+        }
+
+        [Fact]
+        public void VertexColor_IsMultipliedInAndCanGiveTheAlpha()
+        {
+            Mesh cube = Scene.Cube(Vector3.zero, 1);
+            cube.colors = Enumerable.Repeat(new Color(0.5f, 1, 0.25f, 0.4f), cube.vertexCount).ToArray();
+            MMData_MeshTextureAndColor data = TextureAndColor();
+            data.includeVertexColor = true;
+            data.alpha = MMData_MeshTextureAndColor.ALPHA.VertexAlpha;
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", cube, Scene.Material(Scene.Texture(1, new Color(0.5f, 0.5f, 0.5f)), tint)), data);
+
+            Assert.All(mesh.colors, _color => Same(new Color(0.25f, 0.25f, 0.0625f, 0.4f), _color));
+        }
+
+        [Fact]
+        public void NothingToBake_GivesTheDefaultColour()
+        {
+            MMData_SurfaceInfo surface = new MMData_SurfaceInfo();
+            surface.defaultColor = new Color(0.1f, 0.2f, 0.3f, 1);
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(Corners(), tint)), surface);
+
+            Assert.All(mesh.colors, _color => Same(surface.defaultColor, _color));
+        }
+
+        [Fact]
+        public void ForceOneSubMaterial_MergesTheSubmeshesAfterEachTookItsOwnMaterial()
+        {
+            Mesh cube = Scene.Cube(Vector3.zero, 1);
+            int[] triangles = cube.triangles;
+            cube.subMeshCount = 2;
+            cube.SetTriangles(triangles.Take(18).ToArray(), 0);
+            cube.SetTriangles(triangles.Skip(18).ToArray(), 1);
+            Texture2D white = Scene.Texture(1, Color.white);
+            GameObject gameObject = Scene.MeshObject("Cube", cube, Scene.Material(white, Color.red), Scene.Material(white, tint));
+            MMData_SurfaceInfo surface = new MMData_SurfaceInfo();
+            surface.forceOneSubMaterial = true;
+
+            Assert.Equal(2, Bake(gameObject, TextureAndColor()).subMeshCount);
+            Mesh mesh = Bake(gameObject, TextureAndColor(), surface);
+
+            Assert.Equal(1, mesh.subMeshCount);
+            Assert.Equal(triangles, mesh.triangles);
+            Assert.All(mesh.colors.Take(12), _color => Same(Color.red, _color));
+            Assert.All(mesh.colors.Skip(12), _color => Same(tint, _color));
+        }
+
+        [Fact]
+        public void Flat_GivesEveryTriangleCornerItsOwnVertexAndColour()
+        {
+            Texture2D texture = Corners();
+            GameObject cube = Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(texture, tint));
+
+            Mesh mesh = Bake(cube, TextureAndColor(), Surface(MMData_SurfaceInfo.SURFACE_TYPE.Flat));
+
+            Assert.Equal(36, mesh.vertexCount);
+            Assert.Equal(Enumerable.Range(0, 36), mesh.triangles);
+            Vector2[] uv = mesh.uv;
+            for (int i = 0; i < 36; i++)
+            {
+                Same(texture.GetPixelBilinear(uv[i].x, uv[i].y) * tint, mesh.colors[i]);
+            }
+
+            // FlatSmooth gives the three corners of a triangle their average.
+            MMData_MeshTextureAndColor flatSmooth = TextureAndColor();
+            flatSmooth.samplingType = MMData_MeshTextureAndColor.SAMPLING_TYPE.FlatSmooth;
+            Color[] colors = Bake(cube, flatSmooth, Surface(MMData_SurfaceInfo.SURFACE_TYPE.Flat)).colors;
+            for (int i = 0; i < 36; i += 3)
+            {
+                Color average = (texture.GetPixelBilinear(uv[i].x, uv[i].y) + texture.GetPixelBilinear(uv[i + 1].x, uv[i + 1].y) + texture.GetPixelBilinear(uv[i + 2].x, uv[i + 2].y)) / 3 * tint;
+                average.a = 1;
+                Assert.All(colors.Skip(i).Take(3), _color => Same(average, _color));
+            }
+        }
+
+        [Fact]
+        public void AmbientOcclusion_DarkensTheFloorBesideACubeAndLeavesOpenGroundWhite()
+        {
+            // One mesh, near the world's origin: rays from the floor toward the cube point back
+            // toward the origin.
+            List<Vector3> vertices = new List<Vector3>(Scene.Floor(new Vector3(-1.5f, 0, -1.5f), 6, 0.5f).vertices);
+            vertices.AddRange(Scene.Cube(new Vector3(0, 0.5f, 0), 1).vertices);
+            GameObject scene = Scene.MeshObject("Scene", Scene.Quads("Scene", vertices), Scene.Material(Scene.Texture(1, Color.white), Color.white));
+            MMData_AmbientOcclusion ambientOcclusion = new MMData_AmbientOcclusion();
+            ambientOcclusion.isEnabled = true;
+
+            Mesh mesh = Bake(scene, ambientOcclusion);
+
+            Assert.True(ColorAt(mesh, new Vector3(1, 0, 0)).r < 0.97f);
+            Same(Color.white, ColorAt(mesh, new Vector3(1.5f, 0, 1.5f)));
+            Same(Color.white, ColorAt(mesh, new Vector3(0.5f, 1, 0.5f)));
+        }
+
+        [Fact]
+        public void Thickness_IsBrighterOnAThinSlabThanOnAThickCube_WhereverTheyStand()
+        {
+            Material white = Scene.Material(Scene.Texture(1, Color.white), Color.white);
+            List<Vector3> vertices = Scene.Cube(new Vector3(-3, 0, 0), 1).vertices.Select(_vertex => new Vector3(_vertex.x, _vertex.y * 0.2f, _vertex.z)).ToList();
+            vertices.AddRange(Scene.Cube(new Vector3(3, 0, 0), 2).vertices);
+            MMData_MeshThickness thickness = new MMData_MeshThickness();
+            thickness.isEnabled = true;
+
+            Color[] colors = Bake(Scene.MeshObject("Slabs", Scene.Quads("Slabs", vertices), white), thickness).colors;
+
+            Assert.True(colors.Take(24).Average(_color => _color.r) > colors.Skip(24).Average(_color => _color.r) + 0.1f);
+
+            // Two units from the world's origin, rays turned toward it run as far as elsewhere.
+            Color[] atOrigin = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), white), thickness).colors;
+            Color[] aside = Bake(Scene.MeshObject("Cube", Scene.Cube(new Vector3(2, 0, 0), 1), white), thickness).colors;
+
+            for (int i = 0; i < 24; i++)
+            {
+                Same(atOrigin[i], aside[i]);
+            }
+        }
+
+        [Fact]
+        public void IndirectLighting_SolidColorGivesTheSkyColour_AndIsTheFallbackForAMissingCubeMap()
+        {
+            GameObject cube = Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(Corners(), tint));
+            MMData_IndirectLighting indirect = new MMData_IndirectLighting();
+            indirect.isEnabled = true;
+            indirect.skyColor = new Color(0.2f, 0.4f, 0.6f, 1);
+
+            Assert.All(Bake(cube, indirect).colors, _color => Same(indirect.skyColor, _color));
+
+            indirect.solver = MMData_IndirectLighting.SOLVER.CubeMap;
+            Color[] colors = Bake(cube, indirect).colors;
+
+            Assert.Equal(new[] { MMGenerator.CONVERTION_INFO.Invalid_Cubemap }, info);
+            Assert.All(colors, _color => Same(indirect.skyColor, _color));
+        }
+
+        [Fact]
+        public void IndirectLighting_CubeMapGivesTheFaceSeenAlongEachNormal()
+        {
+            Color[] faceColors = { new Color(1, 0, 0), new Color(0, 1, 1), new Color(0, 1, 0), new Color(1, 0, 1), new Color(0, 0, 1), new Color(1, 1, 0) };
+            Cubemap cubeMap = new Cubemap(2, TextureFormat.ARGB32, true);
+            for (int face = 0; face < 6; face++)
+            {
+                cubeMap.SetPixels(Enumerable.Repeat(faceColors[face], 4).ToArray(), (CubemapFace)face);
+            }
+            cubeMap.Apply();
+            MMData_IndirectLighting indirect = new MMData_IndirectLighting();
+            indirect.isEnabled = true;
+            indirect.solver = MMData_IndirectLighting.SOLVER.CubeMap;
+            indirect.cubeMap = cubeMap;
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(Corners(), tint)), indirect);
+
+            Vector3[] normals = mesh.normals;
+            for (int i = 0; i < mesh.vertexCount; i++)
+            {
+                Vector3 n = normals[i];
+                int face = n.x > 0.5f ? 0 : n.x < -0.5f ? 1 : n.y > 0.5f ? 2 : n.y < -0.5f ? 3 : n.z > 0.5f ? 4 : 5;
+                Same(faceColors[face], mesh.colors[i]);
+            }
+        }
+
+        [Fact]
+        public void Lightmap_IsSampledAtUv2WithTheRenderersScaleAndOffset()
+        {
+            // Alpha 1/8 with the HDR range of 8 decodes to the texel's own RGB.
+            Texture2D lightmap = Scene.Texture(2, new Color(1, 0, 0, 0.125f), new Color(0, 1, 0, 0.125f), new Color(0, 0, 1, 0.125f), new Color(1, 1, 1, 0.125f));
+            LightmapData lightmapData = new LightmapData();
+            lightmapData.lightmapColor = lightmap;
+            LightmapSettings.lightmaps = new[] { lightmapData };
+            Mesh cube = Scene.Cube(Vector3.zero, 1);
+            cube.uv2 = cube.uv;
+            GameObject gameObject = Scene.MeshObject("Cube", cube, Scene.Material(Corners(), tint));
+            MeshRenderer renderer = gameObject.GetComponent<MeshRenderer>();
+            renderer.lightmapIndex = 0;
+            renderer.lightmapScaleOffset = new Vector4(0.5f, 0.5f, 0.5f, 0.25f);
+            MMData_Lightmap data = new MMData_Lightmap();
+            data.isEnabled = true;
+
+            Mesh mesh = Bake(gameObject, data);
+
+            Vector2[] uv2 = mesh.uv2;
+            for (int i = 0; i < mesh.vertexCount; i++)
+            {
+                Color expected = lightmap.GetPixelBilinear(0.5f * uv2[i].x + 0.5f, 0.5f * uv2[i].y + 0.25f);
+                expected.a = 1;
+                Same(expected, mesh.colors[i]);
+            }
+
+            renderer.lightmapIndex = 1;
+            mesh = Bake(gameObject, data);
+
+            Assert.Equal(new[] { MMGenerator.CONVERTION_INFO.Invalid_Lightmap_Index }, info);
+            Assert.All(mesh.colors, _color => Same(Color.white, _color));
+        }
+
+        [Fact]
+        public void Displace_MovesVerticesAlongTheirNormalsOrSavesTheValueToColour()
+        {
+            // One upward quad; its left edge reads 0.5 from the displace texture, its right
+            // edge 1.
+            GameObject floor = Scene.MeshObject("Floor", Scene.Floor(Vector3.zero, 1, 1), Scene.Material(Scene.Texture(2, Color.gray, Color.white), Color.white));
+            MMData_MeshDisplace displace = new MMData_MeshDisplace();
+            displace.isEnabled = true;
+            displace.strength = 0.4f;
+
+            Mesh mesh = Bake(floor, displace);
+
+            Vector3[] vertices = mesh.vertices;
+            Vector2[] uv = mesh.uv;
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.Equal(uv[i].x == 0 ? 0.2f : 0.4f, vertices[i].y, 4);
+            }
+
+            displace.saveType = MMData_MeshDisplace.SAVE_TYPE.SaveToColor;
+            mesh = Bake(floor, displace);
+
+            Assert.All(mesh.vertices, _vertex => Assert.Equal(0, _vertex.y));
+            for (int i = 0; i < 4; i++)
+            {
+                float value = uv[i].x == 0 ? 0.2f : 0.4f;
+                Same(new Color(value, value, value, 1), mesh.colors[i]);
+            }
+
+            // A flat surface saves the value relative to the largest one.
+            mesh = Bake(floor, displace, Surface(MMData_SurfaceInfo.SURFACE_TYPE.Flat));
+
+            uv = mesh.uv;
+            for (int i = 0; i < 6; i++)
+            {
+                float value = uv[i].x == 0 ? 0.5f : 1;
+                Same(new Color(value, value, value, 1), mesh.colors[i]);
+            }
+        }
+
+        [Fact]
+        public void Optimize_DropsTheChannelsNotKept()
+        {
+            Mesh cube = Scene.Cube(Vector3.zero, 1);
+            cube.uv2 = cube.uv;
+            MMData_Optimize optimize = new MMData_Optimize();
+            optimize.isEnabled = true;
+            optimize.saveUV = optimize.saveNormal = optimize.saveColor = false;
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", cube, Scene.Material(Corners(), tint)), TextureAndColor(), optimize);
+
+            Assert.Equal(24, mesh.vertexCount);
+            Assert.Equal(24, mesh.uv2.Length);
+            Assert.Empty(mesh.uv);
+            Assert.Empty(mesh.normals);
+            Assert.Empty(mesh.colors);
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using Example;
+using UnityEngine;
+using VacuumShaders.MeshMaterializer;
+using Xunit;
+using static VacuumShaders.MeshMaterializer.MMGenerator.CONVERTION_INFO;
+
+namespace MMGeneratorTests
+{
+    public class MeshErrorTests : BakeTest
+    {
+        [Fact]
+        public void ARendererThatGivesNoReadableMesh_StopsTheConversion()
+        {
+            Assert.Null(Bake((GameObject)null, TextureAndColor()));
+            Assert.Equal(new[] { Renderer_Is_Not_Valid }, info);
+
+            GameObject noMesh = Scene.MeshObject("NoMesh", null);
+            Assert.Null(Bake(noMesh, TextureAndColor()));
+            Assert.Equal(new[] { Mesh_Is_Null }, info);
+
+            // A MeshFilter's mesh needs a MeshRenderer for its materials.
+            GameObject noMeshRenderer = new GameObject("NoMeshRenderer");
+            noMeshRenderer.AddComponent<MeshFilter>().sharedMesh = Scene.Cube(Vector3.zero, 1);
+            noMeshRenderer.AddComponent<SkinnedMeshRenderer>();
+            Assert.Null(Bake(noMeshRenderer, TextureAndColor()));
+            Assert.Equal(new[] { Renderer_Is_Not_Valid }, info);
+
+            Mesh unreadable = Scene.Cube(Vector3.zero, 1);
+            unreadable.UploadMeshData(true);
+            Assert.Null(Bake(Scene.MeshObject("Unreadable", unreadable, Scene.Material(Scene.Texture(1, Color.white), Color.white)), TextureAndColor()));
+            Assert.Equal(new[] { Mesh_Is_Not_Readable }, info);
+        }
+
+        [Fact]
+        public void AMaterialWithoutTheNamedProperties_BakesWithoutThemAndSaysSo()
+        {
+            Material material = new Material(Shader.Find("Standard"));
+            material.name = "Bare";
+            MMData_SurfaceInfo surface = new MMData_SurfaceInfo();
+            surface.defaultColor = Color.red;
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), material), TextureAndColor(), surface);
+
+            Assert.Equal(new[] { Material_Has_No_Variable_Color, Material_Has_No_Variable_Texture }, info);
+            Assert.All(mesh.colors, _color => Same(Color.red, _color));
+        }
+
+        [Fact]
+        public void AnUnreadableOrMissingTexture_IsLeftOutAndTheTintStays()
+        {
+            Texture2D unreadable = Scene.Texture(1, Color.white);
+            unreadable.Apply(false, true);
+            Color tint = new Color(0.2f, 0.4f, 0.6f, 1);
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(unreadable, tint)), TextureAndColor());
+
+            Assert.Equal(new[] { Mesh_Texture_1_Is_Not_Readable }, info);
+            Assert.All(mesh.colors, _color => Same(tint, _color));
+
+            Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(null, tint)), TextureAndColor());
+            Assert.Equal(new[] { Mesh_Texture_1_Is_Null }, info);
+        }
+
+        [Fact]
+        public void AMeshWithoutTheUvSetAskedFor_BakesNoTexture()
+        {
+            MMData_MeshTextureAndColor data = TextureAndColor();
+            data.texture_1_UVSet = MMData_MeshTextureAndColor.UV_SET.UV1;
+            Color tint = new Color(0.2f, 0.4f, 0.6f, 1);
+
+            Mesh mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(Scene.Texture(1, Color.gray), tint)), data);
+
+            Assert.Equal(new[] { Mesh_Has_No_UV1 }, info);
+            Assert.All(mesh.colors, _color => Same(tint, _color));
+        }
+    }
+}
