@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         bool destroyed;
 
-        public virtual string name { get; set; }
+        public virtual string name { get; set; } = string.Empty;
         public HideFlags hideFlags { get; set; }
 
         public static void DestroyImmediate(Object _obj)
@@ -274,11 +274,6 @@ namespace UnityEngine
 
     public sealed class MeshCollider : Collider
     {
-        /// <summary>
-        /// A ray through the edge two triangles share hits, whichever way rounding goes.
-        /// </summary>
-        const float Edge = 1e-4f;
-
         public Mesh sharedMesh { get; set; }
 
         /// <summary>
@@ -297,8 +292,25 @@ namespace UnityEngine
             Matrix4x4 toLocal = transform.worldToLocalMatrix;
             Vector3 origin = toLocal.MultiplyPoint3x4(_ray.origin);
             Vector3 direction = toLocal.MultiplyVector(_ray.direction);
-            Vector3[] vertices = sharedMesh.vertexData;
 
+            // Watertight test (Woop, Benthin and Wald): seen along the ray's largest axis, with
+            // the triangle sheared so the ray runs straight down it, the three edges are tested
+            // in 2D. Two triangles that share an edge get exactly opposite values for it, so a
+            // ray through the edge hits one of them, and a near miss stays a miss.
+            int kz = Math.Abs(direction.x) > Math.Abs(direction.y) ? (Math.Abs(direction.x) > Math.Abs(direction.z) ? 0 : 2) : (Math.Abs(direction.y) > Math.Abs(direction.z) ? 1 : 2);
+            int kx = (kz + 1) % 3;
+            int ky = (kx + 1) % 3;
+            if (Axis(direction, kz) < 0)
+            {
+                int swap = kx;
+                kx = ky;
+                ky = swap;
+            }
+            float sx = Axis(direction, kx) / Axis(direction, kz);
+            float sy = Axis(direction, ky) / Axis(direction, kz);
+            float sz = 1 / Axis(direction, kz);
+
+            Vector3[] vertices = sharedMesh.vertexData;
             bool found = false;
             float nearest = _maxDistance;
 
@@ -306,33 +318,27 @@ namespace UnityEngine
             {
                 for (int i = 0; i + 2 < triangles.Length; i += 3)
                 {
-                    Vector3 a = vertices[triangles[i]];
-                    Vector3 edge1 = vertices[triangles[i + 1]] - a;
-                    Vector3 edge2 = vertices[triangles[i + 2]] - a;
+                    Vector3 a = vertices[triangles[i]] - origin;
+                    Vector3 b = vertices[triangles[i + 1]] - origin;
+                    Vector3 c = vertices[triangles[i + 2]] - origin;
+                    float ax = Axis(a, kx) - sx * Axis(a, kz);
+                    float ay = Axis(a, ky) - sy * Axis(a, kz);
+                    float bx = Axis(b, kx) - sx * Axis(b, kz);
+                    float by = Axis(b, ky) - sy * Axis(b, kz);
+                    float cx = Axis(c, kx) - sx * Axis(c, kz);
+                    float cy = Axis(c, ky) - sy * Axis(c, kz);
 
-                    // Möller-Trumbore; a positive determinant means the ray meets the front.
-                    Vector3 p = Vector3.Cross(direction, edge2);
-                    float determinant = Vector3.Dot(edge1, p);
-                    if (determinant <= 1e-12f)
+                    // All three at or above zero: the ray meets the triangle from its front.
+                    float u = cx * by - cy * bx;
+                    float v = ax * cy - ay * cx;
+                    float w = bx * ay - by * ax;
+                    float determinant = u + v + w;
+                    if (u < 0 || v < 0 || w < 0 || determinant == 0)
                     {
                         continue;
                     }
 
-                    Vector3 fromA = origin - a;
-                    float u = Vector3.Dot(fromA, p) / determinant;
-                    if (u < -Edge || u > 1 + Edge)
-                    {
-                        continue;
-                    }
-
-                    Vector3 q = Vector3.Cross(fromA, edge1);
-                    float v = Vector3.Dot(direction, q) / determinant;
-                    if (v < -Edge || u + v > 1 + Edge)
-                    {
-                        continue;
-                    }
-
-                    float distance = Vector3.Dot(edge2, q) / determinant;
+                    float distance = (u * Axis(a, kz) + v * Axis(b, kz) + w * Axis(c, kz)) * sz / determinant;
                     if (distance >= 0 && distance <= nearest)
                     {
                         nearest = distance;
@@ -344,6 +350,8 @@ namespace UnityEngine
             _hitInfo.distance = nearest;
             return found;
         }
+
+        static float Axis(Vector3 _vector, int _axis) => _axis == 0 ? _vector.x : (_axis == 1 ? _vector.y : _vector.z);
     }
 
     /// <summary>

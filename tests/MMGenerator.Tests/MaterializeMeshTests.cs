@@ -142,7 +142,7 @@ namespace MMGeneratorTests
         }
 
         [Fact]
-        public void Thickness_IsBrighterOnAThinSlabThanOnAThickCube_WhereverTheyStand()
+        public void Thickness_IsBrighterOnAThinSlabThanOnAThickCube_AndTheSameWhereverTheMeshStands()
         {
             Material white = Scene.Material(Scene.Texture(1, Color.white), Color.white);
             List<Vector3> vertices = Scene.Cube(new Vector3(-3, 0, 0), 1).vertices.Select(_vertex => new Vector3(_vertex.x, _vertex.y * 0.2f, _vertex.z)).ToList();
@@ -154,14 +154,37 @@ namespace MMGeneratorTests
 
             Assert.True(colors.Take(24).Average(_color => _color.r) > colors.Skip(24).Average(_color => _color.r) + 0.1f);
 
-            // Two units from the world's origin, rays turned toward it run as far as elsewhere.
-            Color[] atOrigin = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), white), thickness).colors;
-            Color[] aside = Bake(Scene.MeshObject("Cube", Scene.Cube(new Vector3(2, 0, 0), 1), white), thickness).colors;
+            // Rays turned toward the world's origin run as far as any others.
+            Color[] atOrigin = Bake(Scene.MeshObject("Octahedron", Octahedron(Vector3.zero), white), thickness).colors;
+            Color[] aside = Bake(Scene.MeshObject("Octahedron", Octahedron(new Vector3(2, 0, 0)), white), thickness).colors;
 
             for (int i = 0; i < 24; i++)
             {
                 Same(atOrigin[i], aside[i]);
             }
+        }
+
+        /// <summary>
+        /// A closed octahedron of radius 1 with a vertex per face corner. No edge of it runs
+        /// along a face normal, so no ray of the thickness solver runs exactly along an edge.
+        /// </summary>
+        static Mesh Octahedron(Vector3 _centre)
+        {
+            List<Vector3> vertices = new List<Vector3>();
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 corner = new Vector3(i % 2 == 0 ? 1 : -1, i / 2 % 2 == 0 ? 1 : -1, i / 4 == 0 ? 1 : -1);
+                Vector3 a = _centre + new Vector3(corner.x, 0, 0);
+                Vector3 b = _centre + new Vector3(0, corner.y, 0);
+                Vector3 c = _centre + new Vector3(0, 0, corner.z);
+                vertices.AddRange(Vector3.Dot(Vector3.Cross(b - a, c - a), corner) > 0 ? new[] { a, b, c } : new[] { a, c, b });
+            }
+
+            Mesh mesh = new Mesh();
+            mesh.vertices = vertices.ToArray();
+            mesh.triangles = Enumerable.Range(0, 24).ToArray();
+            mesh.RecalculateNormals();
+            return mesh;
         }
 
         [Fact]
