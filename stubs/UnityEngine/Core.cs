@@ -97,8 +97,8 @@ namespace UnityEngine
             direction = _direction.normalized;
         }
 
-        public Vector3 origin { get; }
-        public Vector3 direction { get; }
+        internal Vector3 origin { get; }
+        internal Vector3 direction { get; }
     }
 
     public struct RaycastHit

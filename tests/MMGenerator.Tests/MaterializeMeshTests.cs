@@ -29,6 +29,16 @@ namespace MMGeneratorTests
             {
                 Same(texture.GetPixelBilinear(uv[i].x, uv[i].y) * tint, mesh.colors[i]);
             }
+
+            // The material's tiling scales the uv first, then offsets it.
+            Material material = cube.GetComponent<MeshRenderer>().sharedMaterials[0];
+            material.SetTextureScale("_MainTex", new Vector2(0.5f, 0.5f));
+            material.SetTextureOffset("_MainTex", new Vector2(0.5f, 0));
+            Color[] colors = Bake(cube, TextureAndColor()).colors;
+            for (int i = 0; i < mesh.vertexCount; i++)
+            {
+                Same(texture.GetPixelBilinear(0.5f * uv[i].x + 0.5f, 0.5f * uv[i].y) * tint, colors[i]);
+            }
         }
 
         [Theory]
