@@ -394,12 +394,14 @@ namespace VacuumShaders.MeshMaterializer
                         {  
                             if (mmMeshMainTexture.texture_1_useMipmap)
                             {
-                                // A mipmapCount of 1 means only the base level exists, so the
-                                // texture is used at full size and only a warning is recorded.
+                                // A mipmapCount of 1 means only the base level exists, so a
+                                // full-size copy is used and only a warning is recorded. Cleanup
+                                // destroys that copy as it does a mip texture.
                                 if (newTextures_1[i].mipmapCount == 1)
                                 {
                                     buildInfo.Add(CONVERTION_INFO.Mesh_Texture_1_Has_No_Mipmaps);
                                     buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] texture parameter (" + mmMeshMainTexture.texture_1_Name + ") has no mipmaps. Main texture will be baked without mipmaps.");
+                                    newTextures_1[i] = UnityEngine.Object.Instantiate(newTextures_1[i]);
                                 }
                                 else
                                 {
@@ -426,10 +428,10 @@ namespace VacuumShaders.MeshMaterializer
                                 Texture2D blurTexture = null;
                                 BlurTexture(newTextures_1[i], mmMeshMainTexture.texture_1_blurAmount, mmMeshMainTexture.texture_1_blurDownSample, ref blurTexture);
                                 
-                                // Without mipmaps the entry still references the material's own
+                                // Without useMipmap the entry still references the material's own
                                 // texture, so the blurred pixels go into a new texture instead of
-                                // resizing it. With mipmaps the entry holds what
-                                // GetTextureByMipmap returned and is resized in place.
+                                // resizing it. With useMipmap the entry is this conversion's own
+                                // copy and is resized in place.
                                 if (!mmMeshMainTexture.texture_1_useMipmap)
                                 {
                                     newTextures_1[i] = new Texture2D(blurTexture.width, blurTexture.height);
@@ -638,6 +640,7 @@ namespace VacuumShaders.MeshMaterializer
                                 {
                                     buildInfo.Add(CONVERTION_INFO.Mesh_Texture_2_Has_No_Mipmaps);
                                     buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] texture parameter (" + mmMeshMainTexture.texture_2_Name + ") has no mipmaps. Second texture will be baked without mipmaps.");
+                                    newTextures_2[i] = UnityEngine.Object.Instantiate(newTextures_2[i]);
                                 }
                                 else
                                 {
@@ -938,6 +941,7 @@ namespace VacuumShaders.MeshMaterializer
                         {
                             buildInfo.Add(CONVERTION_INFO.Lightmap_Has_No_Mipmaps);
                             buildInfoFull.Add("(" + renderer.name + ") lightmap texture has no mipmaps. Lightmap will be baked without mipmaps.");
+                            lightMapTexture = UnityEngine.Object.Instantiate(lightMapTexture);
                         }
                         else
                         {
@@ -1167,6 +1171,7 @@ namespace VacuumShaders.MeshMaterializer
                             {
                                 buildInfo.Add(CONVERTION_INFO.Displace_Texture_Has_No_Mipmaps);
                                 buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] texture parameter (" + mmMeshDisplace.textureName + ") has no mipmaps. Vertex displace will be baked without mipmaps.");
+                                newTextures_2[i] = UnityEngine.Object.Instantiate(newTextures_2[i]);
                             }
                             else
                             {

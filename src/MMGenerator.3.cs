@@ -147,6 +147,7 @@ namespace VacuumShaders.MeshMaterializer
                         {
                             buildInfo.Add(CONVERTION_INFO.Terrain_Splatmap_Has_No_Mipmaps);
                             buildInfoFull.Add("(" + terrain.name + ") splat texture (" + terrain.terrainData.splatPrototypes[i].texture.name + ") has no mipmaps. Terrain texture will be baked without mipmaps.");
+                            splatmaps[i] = UnityEngine.Object.Instantiate(splatmaps[i]);
                         }
 
                         else
@@ -185,10 +186,9 @@ namespace VacuumShaders.MeshMaterializer
                         //set new texture
                         if (!mmTerrainTexture.useMipmap)
                         {
-                            // Without mipmaps, splatmaps[i] still refers to the terrain's texture,
+                            // Without useMipmap, splatmaps[i] still refers to the terrain's texture,
                             // so a new texture takes the blurred pixels instead of resizing it.
-                            // With mipmaps, the mip texture from GetTextureByMipmap is resized in
-                            // place.
+                            // With useMipmap, this conversion's own copy is resized in place.
                             splatmaps[i] = new Texture2D(src.width, src.height);
                         }
 
@@ -390,6 +390,7 @@ namespace VacuumShaders.MeshMaterializer
                         {
                             buildInfo.Add(CONVERTION_INFO.Lightmap_Has_No_Mipmaps);
                             buildInfoFull.Add("(" + terrain.name + ") lightmap texture has no mipmaps. Lightmap will be baked without mipmaps.");
+                            lightMapTexture = UnityEngine.Object.Instantiate(lightMapTexture);
                         }
 
                         else
@@ -422,9 +423,9 @@ namespace VacuumShaders.MeshMaterializer
                         //set new texture
                         if (!mmLightmap.useMipmap)
                         {
-                            // Without mipmaps, lightMapTexture is still the scene lightmap, so a
-                            // new texture takes the blurred pixels. With mipmaps, the mip texture
-                            // is resized in place.
+                            // Without useMipmap, lightMapTexture is still the scene lightmap, so a
+                            // new texture takes the blurred pixels. With useMipmap, this
+                            // conversion's own copy is resized in place.
                             lightMapTexture = new Texture2D(src.width, src.height);
                         }
 

@@ -35,7 +35,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Only meshes can be copied here; the copy is deep.
+        /// Only meshes and 2D textures can be copied here; the copy is deep.
         /// </summary>
         public static T Instantiate<T>(T _original) where T : Object
         {
@@ -50,7 +50,7 @@ namespace UnityEngine
 
         internal virtual Object Clone()
         {
-            throw new NotSupportedException("The stand-in copies meshes only.");
+            throw new NotSupportedException("The stand-in copies meshes and 2D textures only.");
         }
 
         /// <summary>

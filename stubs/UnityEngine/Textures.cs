@@ -188,6 +188,13 @@ namespace UnityEngine
 
         internal override Color Texel(int _x, int _y) => mips[0][_y * width + _x];
 
+        internal override Object Clone()
+        {
+            Texture2D copy = (Texture2D)MemberwiseClone();
+            copy.mips = Array.ConvertAll(mips, _level => (Color[])_level.Clone());
+            return copy;
+        }
+
         void Allocate(int _width, int _height, bool _mipChain)
         {
             width = _width;

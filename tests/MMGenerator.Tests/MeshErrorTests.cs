@@ -73,5 +73,50 @@ namespace MMGeneratorTests
             Assert.Equal(new[] { Mesh_Has_No_UV1 }, info);
             Assert.All(mesh.colors, _color => Same(tint, _color));
         }
+
+        [Fact]
+        public void ATextureWithoutMipmaps_IsBakedAtFullSizeAndLeftToItsOwner()
+        {
+            // 1 x 1 textures have only their base level; the lightmap decodes to white.
+            Texture2D texture = Scene.Texture(1, Color.gray);
+            Texture2D splat = Scene.Texture(1, Color.red);
+            LightmapData lightmapData = new LightmapData();
+            lightmapData.lightmapColor = Scene.Texture(1, new Color(1, 1, 1, 0.125f));
+            LightmapSettings.lightmaps = new[] { lightmapData };
+            Mesh cube = Scene.Cube(Vector3.zero, 1);
+            cube.uv2 = cube.uv;
+            GameObject gameObject = Scene.MeshObject("Cube", cube, Scene.Material(texture, Color.white));
+            gameObject.GetComponent<MeshRenderer>().lightmapIndex = 0;
+            Terrain terrain = Scene.Terrain(16, 4, splat, texture);
+            terrain.lightmapIndex = 0;
+
+            MMData_MeshTextureAndColor textures = TextureAndColor();
+            textures.texture_1_useMipmap = textures.texture_2_useMipmap = true;
+            textures.texture_2_Name = "_MainTex";
+            MMData_MeshDisplace displace = new MMData_MeshDisplace();
+            displace.isEnabled = displace.useMipmap = true;
+            MMData_Lightmap lightmap = new MMData_Lightmap();
+            lightmap.isEnabled = lightmap.useMipmap = true;
+            MMData_TerrainTexture splats = new MMData_TerrainTexture();
+            splats.isEnabled = splats.useMipmap = true;
+            MMData_TerrainToMesh grid = new MMData_TerrainToMesh();
+            grid.isEnabled = true;
+            grid.vertexCountHorizontal = grid.vertexCountVertical = 5;
+
+            for (int bake = 0; bake < 2; bake++)
+            {
+                Mesh mesh = Bake(gameObject, textures, displace, lightmap);
+
+                Assert.Equal(new[] { Mesh_Texture_1_Has_No_Mipmaps, Mesh_Texture_2_Has_No_Mipmaps, Lightmap_Has_No_Mipmaps, Displace_Texture_Has_No_Mipmaps }, info);
+                Assert.All(mesh.colors, _color => Same(new Color(0.25f, 0.25f, 0.25f, 1), _color));
+
+                mesh = Assert.Single(Bake(terrain, grid, splats, lightmap));
+
+                Assert.Equal(new[] { Terrain_Splatmap_Has_No_Mipmaps, Terrain_Splatmap_Has_No_Mipmaps, Lightmap_Has_No_Mipmaps }, info);
+                Same(Color.red, mesh.colors[0]);
+                Same(Color.gray, mesh.colors[4]);
+            }
+            Assert.True(texture != null && splat != null && lightmapData.lightmapColor != null);
+        }
     }
 }
