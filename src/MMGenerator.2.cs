@@ -142,8 +142,9 @@ namespace VacuumShaders.MeshMaterializer
                 }
                 else if (origMesh.subMeshCount > materials.Length)
                 {
-                    // Missing materials are filled with the last one. For example, 2 materials on
-                    // 4 submeshes become [m0, m1, m1, m1]. This is a note only.
+                    // Missing materials are filled with the last one, or with null when there is
+                    // none. For example, 2 materials on 4 submeshes become [m0, m1, m1, m1]. This
+                    // is a note only.
                     buildInfoFull.Add("(" + renderer.name + ") has more submeshes (" + origMesh.subMeshCount + ") than shared materials (" + materials.Length + ").");
 
                     Material[] newMaterials = new Material[origMesh.subMeshCount];
@@ -151,7 +152,7 @@ namespace VacuumShaders.MeshMaterializer
 
                     for (Int32 i = materials.Length; i < origMesh.subMeshCount; i++)
                     {
-                        newMaterials[i] = materials[materials.Length - 1];
+                        newMaterials[i] = materials.Length > 0 ? materials[materials.Length - 1] : null;
                     }
 
                     materials = newMaterials;
@@ -748,7 +749,7 @@ namespace VacuumShaders.MeshMaterializer
                             mmIndirectLighting.isEnabled = false;
                         }
 
-                        if (mmIndirectLighting.useMipMps)
+                        if (mmIndirectLighting.isEnabled && mmIndirectLighting.useMipMps && mmIndirectLighting.cubeMap.mipmapCount > 1)
                         {
                              Int32 mipmap = (Int32)(Mathf.Lerp(1, mmIndirectLighting.cubeMap.mipmapCount - 1, mmIndirectLighting.mipmapBias));
                             indirectLightingMipmapCube = GetTextureByMipmap(mmIndirectLighting.cubeMap, mipmap);

@@ -81,6 +81,12 @@ namespace VacuumShaders.MeshMaterializer
 			Vector2[] uv_SecondTexture = newMesh.uv;
 			Vector2[] uv_Lightmap = newMesh.uv2;
 			Color[] meshColors = newMesh.colors;
+			// A mesh without vertex colors reads as white, so the vertex alpha modes see alpha 1.
+			if (meshColors == null || meshColors.Length != newMesh.vertexCount)
+			{
+				meshColors = new Color[newMesh.vertexCount];
+				Array.Fill(meshColors, Color.white);
+			}
 
 			if (mmMeshMainTexture.isEnabled && !String.IsNullOrEmpty(mmMeshMainTexture.texture_1_Name))
 			{
@@ -376,11 +382,11 @@ namespace VacuumShaders.MeshMaterializer
 									break;
 
 								case MMData_MeshTextureAndColor.ALPHA.BlendAdd:
-									mainTextureColor.a += (!String.IsNullOrEmpty(mmMeshMainTexture.texture_2_Name) && perSubMeshData[subMeshIndex].secondTexture) ? secondTextureAlpha : 0;
+									mainTextureColor.a = mainTextureAlpha + ((!String.IsNullOrEmpty(mmMeshMainTexture.texture_2_Name) && perSubMeshData[subMeshIndex].secondTexture) ? secondTextureAlpha : 0);
 									break;
 
 								case MMData_MeshTextureAndColor.ALPHA.BlendMultiply:
-									mainTextureColor.a *= (!String.IsNullOrEmpty(mmMeshMainTexture.texture_2_Name) && perSubMeshData[subMeshIndex].secondTexture) ? secondTextureAlpha : 1;
+									mainTextureColor.a = mainTextureAlpha * ((!String.IsNullOrEmpty(mmMeshMainTexture.texture_2_Name) && perSubMeshData[subMeshIndex].secondTexture) ? secondTextureAlpha : 1);
 									break;
 
 								case MMData_MeshTextureAndColor.ALPHA.BlendDecal:

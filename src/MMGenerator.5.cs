@@ -164,9 +164,12 @@ namespace VacuumShaders.MeshMaterializer
 
 			// When a copy exists, the flat mesh is built from it, so changes the generators made
 			// to the copy carry into the result. Otherwise _originalMesh is read directly.
+			Mesh fullCopy = originalMesh;
 			if(mmMeshDisplace.isEnabled || mmIndirectLighting.isEnabled || mmAmbientOcclusion.isEnabled || mmMeshThickness.isEnabled)originalMesh = CopyMeshAsFlat(ref originalMesh);
 			else                                                                                                                           originalMesh = CopyMeshAsFlat(ref _originalMesh);
 
+			// The full copy is no longer needed once the flat mesh is built from it.
+			if(fullCopy != null) GameObject.DestroyImmediate(fullCopy);
 			originalMesh.name = CorrectName(_originalMesh.name);
 
 			#endregion
@@ -182,6 +185,12 @@ namespace VacuumShaders.MeshMaterializer
 			Vector2[] copyUV_Light = originalMesh.uv2;
 
 			Color[] vertexColors = originalMesh.colors;
+			// A mesh without vertex colors reads as white, so the vertex alpha modes see alpha 1.
+			if(vertexColors == null || vertexColors.Length != originalMesh.vertexCount)
+			{
+				vertexColors = new Color[originalMesh.vertexCount];
+				System.Array.Fill(vertexColors, Color.white);
+			}
 
 			if(mmMeshMainTexture.isEnabled && !string.IsNullOrEmpty(mmMeshMainTexture.texture_1_Name))
 			{
@@ -492,19 +501,18 @@ namespace VacuumShaders.MeshMaterializer
 								break;
 							
 								case MMData_MeshTextureAndColor.ALPHA.BlendAdd:
-								// BlendAdd and BlendMultiply start from the alpha left by the
-								// colour blend above, not from m_a_*. For example, with Add
-								// blending, alphas 0.5 and 0.25 give 0.75, and BlendAdd then makes
-								// it 1.0.
-								m_col_01.a += (bothTex && perSubMeshData[a].secondTexture) ? sec_a_01 : 0;
-								m_col_02.a += (bothTex && perSubMeshData[a].secondTexture) ? sec_a_02 : 0;
-								m_col_03.a += (bothTex && perSubMeshData[a].secondTexture) ? sec_a_03 : 0;
+								// BlendAdd and BlendMultiply start from the main alpha m_a_*, not
+								// from the alpha left by the colour blend above. For example,
+								// alphas 0.5 and 0.25 give 0.75 with any blend type.
+								m_col_01.a = m_a_01 + ((bothTex && perSubMeshData[a].secondTexture) ? sec_a_01 : 0);
+								m_col_02.a = m_a_02 + ((bothTex && perSubMeshData[a].secondTexture) ? sec_a_02 : 0);
+								m_col_03.a = m_a_03 + ((bothTex && perSubMeshData[a].secondTexture) ? sec_a_03 : 0);
 								break;
 							
 								case MMData_MeshTextureAndColor.ALPHA.BlendMultiply:
-								m_col_01.a *= (bothTex && perSubMeshData[a].secondTexture) ? sec_a_01 : 1;
-								m_col_02.a *= (bothTex && perSubMeshData[a].secondTexture) ? sec_a_02 : 1;
-								m_col_03.a *= (bothTex && perSubMeshData[a].secondTexture) ? sec_a_03 : 1;
+								m_col_01.a = m_a_01 * ((bothTex && perSubMeshData[a].secondTexture) ? sec_a_01 : 1);
+								m_col_02.a = m_a_02 * ((bothTex && perSubMeshData[a].secondTexture) ? sec_a_02 : 1);
+								m_col_03.a = m_a_03 * ((bothTex && perSubMeshData[a].secondTexture) ? sec_a_03 : 1);
 								break;
 							
 								case MMData_MeshTextureAndColor.ALPHA.BlendDecal:

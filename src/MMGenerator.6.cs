@@ -704,7 +704,8 @@ namespace VacuumShaders.MeshMaterializer
 
             for (int z = 0; z < _meshes.Length; z++)
             {
-                callbackOriginal("Generating Ambient Occlusion [chunk " + z + " of " + _meshes.Length + "] ", (float)z / (float)_meshes.Length);
+                if (callbackOriginal != null)
+                    callbackOriginal("Generating Ambient Occlusion [chunk " + z + " of " + _meshes.Length + "] ", (float)z / (float)_meshes.Length);
                 ambientOcclusionData.Add(GenerateMeshAmbientOcclusion(_meshes[z], terrainOriginalTransform, mmAmbientOcclusion));
             }
             

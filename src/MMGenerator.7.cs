@@ -126,7 +126,7 @@ namespace VacuumShaders.MeshMaterializer
             if (mmMeshDisplace.recalculateTangents)
             {
                 Vector4[] _tangents;
-                GenerateTangents(_vertices, _mesh.triangles, _normals, _uvs, out _tangents);
+                GenerateTangents(_mesh.vertices, _mesh.triangles, _mesh.normals, _uvs, out _tangents);
                 _mesh.tangents = _tangents;
             }
 
@@ -386,6 +386,7 @@ namespace VacuumShaders.MeshMaterializer
             RenderTexture.active = null;
             _camera.targetTexture = null;
             _renderTexture.Release();
+            UnityEngine.Object.DestroyImmediate(_renderTexture);
             _renderTexture = null;
             RenderTexture.active = _prevRenderTexture;
 
@@ -499,7 +500,7 @@ namespace VacuumShaders.MeshMaterializer
             for (int v = 0; v < _mesh.vertexCount; v++)
             {
                 //Mix with intensity and shadow
-                if (_mmAmbientOcclusion.solver == MMData_AmbientOcclusion.SOLVER.OcclusionRender)
+                if (_mmAmbientOcclusion.solver == MMData_AmbientOcclusion.SOLVER.OcclusionRender || _mmAmbientOcclusion.isEnabled == false)
                     _ao[v] = 1 - Mathf.Clamp01((1 - _ao[v]) * _mmAmbientOcclusion.intensity);
                 else
                     _ao[v] = Mathf.Clamp01(1 - (_ao[v] * _mmAmbientOcclusion.intensity / _mmAmbientOcclusion.rayCount));
@@ -768,6 +769,7 @@ namespace VacuumShaders.MeshMaterializer
             RenderTexture.active = null;
             _camera.targetTexture = null;
             _renderTexture.Release();
+            UnityEngine.Object.DestroyImmediate(_renderTexture);
             _renderTexture = null;
             RenderTexture.active = _prevRenderTexture;
 

@@ -67,8 +67,9 @@ namespace VacuumShaders.MeshMaterializer
                 for (int i = 0; i < _mesh.vertexCount; i++)
                 {
                     // Stretches the observed range onto limiterMin to limiterMax. Example:
-                    // observed 0.2 to 0.6 and limits 0 to 1 map 0.4 to 0.5.
-                    meshThickness[i] = Remap(meshThickness[i], valMin, valMax, _mmThickness.limiterMin, _mmThickness.limiterMax);
+                    // observed 0.2 to 0.6 and limits 0 to 1 map 0.4 to 0.5. When every value is
+                    // the same there is no range to stretch, so the value is clamped instead.
+                    meshThickness[i] = (valMax > valMin) ? Remap(meshThickness[i], valMin, valMax, _mmThickness.limiterMin, _mmThickness.limiterMax) : Mathf.Clamp(meshThickness[i], _mmThickness.limiterMin, _mmThickness.limiterMax);
                 }
             }
             else
@@ -370,6 +371,7 @@ namespace VacuumShaders.MeshMaterializer
             RenderTexture.active = null;
             occlusionCamera.targetTexture = null;
             rt.Release();
+            GameObject.DestroyImmediate(rt);
             rt = null;
             RenderTexture.active = renderPrev;
 
@@ -417,17 +419,17 @@ namespace VacuumShaders.MeshMaterializer
         /// </summary>
         private static Texture2D GetTextureByMipmap(Texture2D _srcTexture, int _mipmap)
         {
-            // Pow2 returns the exponent of the size, so the result is 2 to that exponent minus the
-            // mip level. Example: width 1024 at mip 3 gives 2^7 = 128. Reading mip pixels needs a
-            // readable source.
-            int texWidth = Pow2(_srcTexture.width) - _mipmap;
-            int texHeight = Pow2(_srcTexture.height) - _mipmap;
+            // Each mip level halves the size, rounding down, also when it is not a power of two.
+            // Example: width 1024 at mip 3 gives 128, and width 6 at mip 1 gives 3. Reading mip
+            // pixels needs a readable source.
+            int texWidth = _srcTexture.width >> _mipmap;
+            int texHeight = _srcTexture.height >> _mipmap;
 
-            // Exponents are clamped at 0, so a side never drops below 1 pixel.
-            if (texWidth < 0) texWidth = 0;
-            if (texHeight < 0) texHeight = 0;
+            // Sides are clamped at 1 pixel.
+            if (texWidth < 1) texWidth = 1;
+            if (texHeight < 1) texHeight = 1;
 
-            Texture2D tex = new Texture2D((int)Mathf.Pow(2, texWidth), (int)Mathf.Pow(2, texHeight), TextureFormat.ARGB32, false);
+            Texture2D tex = new Texture2D(texWidth, texHeight, TextureFormat.ARGB32, false);
 
             tex.name = _srcTexture.name + "_mipmap_" + _mipmap;
 

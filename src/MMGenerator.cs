@@ -254,8 +254,8 @@ namespace VacuumShaders.MeshMaterializer
 
                 if (meshes[i] != null)
                 {
-                    // These intermediate meshes are hidden and never saved. They are cleared after
-                    // the combine.
+                    // These intermediate meshes are hidden and never saved. They are destroyed
+                    // after the combine.
                     meshes[i].hideFlags = HideFlags.HideAndDontSave;
 
                     // The first child that converts names the result. If none converts, the
@@ -371,6 +371,7 @@ namespace VacuumShaders.MeshMaterializer
                 if (meshes[i] != null)
                 {
                     meshes[i].Clear();
+                    UnityEngine.Object.DestroyImmediate(meshes[i]);
                     meshes[i] = null;
                 }
 
@@ -438,6 +439,9 @@ namespace VacuumShaders.MeshMaterializer
                cInfo == CONVERTION_INFO.Mesh_Is_Not_Readable       ||
                cInfo == CONVERTION_INFO.TerrainToMesh_Is_Not_Active)
            {
+                _terrain.transform.position = terrainOriginalTransform.position;
+                _terrain.transform.rotation = terrainOriginalTransform.rotation;
+                _terrain.transform.localScale = terrainOriginalTransform.localScale;
                 Cleanup();
                 return null;
            }

@@ -219,7 +219,8 @@ namespace VacuumShaders
 			            callback = null;
 			        
 			            int maxCount = mmTerrainToMesh.chunkCountHorizontal * mmTerrainToMesh.chunkCountVertical;
-			            tempProgressFunction("Generating Indirect Lighting [chunk " + _meshIndex + " of " + maxCount + "] ", _meshIndex / (float) maxCount);
+			            if (tempProgressFunction != null)
+			                tempProgressFunction("Generating Indirect Lighting [chunk " + _meshIndex + " of " + maxCount + "] ", _meshIndex / (float) maxCount);
 			        
 			            _indirectColors = GenerateIndirectLighting(_orgMesh.vertices, _orgMesh.normals, terrain.transform, mmIndirectLighting);
 			        

@@ -39,6 +39,12 @@ namespace MMGeneratorTests
             {
                 Same(texture.GetPixelBilinear(0.5f * uv[i].x + 0.5f, 0.5f * uv[i].y) * tint, colors[i]);
             }
+
+            // A mip level is read also from a texture whose size is not a power of two.
+            MMData_MeshTextureAndColor mipmap = TextureAndColor();
+            mipmap.texture_1_useMipmap = true;
+            GameObject grey = Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), Scene.Material(Scene.Texture(6, Enumerable.Repeat(Color.gray, 36).ToArray()), tint));
+            Assert.All(Bake(grey, mipmap).colors, _color => Same(Color.gray * tint, _color));
         }
 
         [Theory]
@@ -53,9 +59,19 @@ namespace MMGeneratorTests
             data.texture_2_blendType = _blendType;
             data.alpha = MMData_MeshTextureAndColor.ALPHA.SeconTextureAlpha;
 
-            Mesh mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), material), data);
+            GameObject cube = Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), material);
+            Mesh mesh = Bake(cube, data);
 
             Assert.All(mesh.colors, _color => Same(new Color(_r, _g, _b, 0.25f), _color));
+
+            // The blend alpha modes start from the main alpha, whatever the blend type made of it.
+            foreach (MMData_SurfaceInfo.SURFACE_TYPE surfaceType in new[] { MMData_SurfaceInfo.SURFACE_TYPE.Original, MMData_SurfaceInfo.SURFACE_TYPE.Flat })
+            {
+                data.alpha = MMData_MeshTextureAndColor.ALPHA.BlendAdd;
+                Assert.All(Bake(cube, data, Surface(surfaceType)).colors, _color => Assert.Equal(0.75f, _color.a, 3));
+                data.alpha = MMData_MeshTextureAndColor.ALPHA.BlendMultiply;
+                Assert.All(Bake(cube, data, Surface(surfaceType)).colors, _color => Assert.Equal(0.125f, _color.a, 3));
+            }
         }
 
         [Fact]
@@ -70,6 +86,18 @@ namespace MMGeneratorTests
             Mesh mesh = Bake(Scene.MeshObject("Cube", cube, Scene.Material(Scene.Texture(1, new Color(0.5f, 0.5f, 0.5f)), tint)), data);
 
             Assert.All(mesh.colors, _color => Same(new Color(0.25f, 0.25f, 0.0625f, 0.4f), _color));
+
+            // A mesh without vertex colours reads as white with alpha 1, also in the blend types.
+            Material material = Scene.Material(Scene.Texture(1, Color.gray), Color.white);
+            material.SetTexture("_Detail", Scene.Texture(1, tint));
+            data.texture_2_Name = "_Detail";
+            data.texture_2_blendType = MMData_MeshTextureAndColor.BLEND_TYPE.VertexColorAlpha;
+            GameObject uncoloured = Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1), material);
+            foreach (MMData_SurfaceInfo.SURFACE_TYPE surfaceType in new[] { MMData_SurfaceInfo.SURFACE_TYPE.Original, MMData_SurfaceInfo.SURFACE_TYPE.Flat })
+            {
+                Assert.All(Bake(uncoloured, data, Surface(surfaceType)).colors, _color => Same(tint, _color));
+                Assert.Equal(new[] { MMGenerator.CONVERTION_INFO.Invalid_Vertex_Color }, info);
+            }
         }
 
         [Fact]
@@ -171,6 +199,16 @@ namespace MMGeneratorTests
             for (int i = 0; i < 24; i++)
             {
                 Same(atOrigin[i], aside[i]);
+            }
+
+            // Remap has no range to stretch when every vertex has the same value, and keeps it.
+            GameObject floor = Scene.MeshObject("Floor", Scene.Floor(Vector3.zero, 1, 1), white);
+            Color[] clamped = Bake(floor, thickness).colors;
+            thickness.limiter = MMData_MeshThickness.LIMITER.Remap;
+            Color[] remapped = Bake(floor, thickness).colors;
+            for (int i = 0; i < 4; i++)
+            {
+                Same(clamped[i], remapped[i]);
             }
         }
 
@@ -291,6 +329,9 @@ namespace MMGeneratorTests
             for (int i = 0; i < 4; i++)
             {
                 Assert.Equal(uv[i].x == 0 ? 0.2f : 0.4f, vertices[i].y, 4);
+                // The tangents follow the sloped surface and its new normals.
+                Vector4 tangent = mesh.tangents[i];
+                Assert.Equal(0, Vector3.Dot(mesh.normals[i], new Vector3(tangent.x, tangent.y, tangent.z)), 4);
             }
 
             displace.saveType = MMData_MeshDisplace.SAVE_TYPE.SaveToColor;

@@ -119,6 +119,15 @@ namespace MMGeneratorTests
 
             Assert.True(ColorAt(far, new Vector3(8, 0, 14)).r < 0.9f);
             Same(Color.white, ColorAt(far, new Vector3(8, 0, 8)));
+
+            // Without a progress callback a grid bakes its occlusion and indirect light the same.
+            MMData_IndirectLighting indirectLighting = new MMData_IndirectLighting();
+            indirectLighting.isEnabled = true;
+            MMGenerator.callback = null;
+            Mesh[] chunks = MMGenerator.MaterializeTerrain(terrain, out info, out infoFull, Grid(5, 5, 2), ambientOcclusion, indirectLighting);
+
+            Assert.Equal(new[] { "(Terrain) successful conversation" }, infoFull);
+            Assert.Equal(far.colors, chunks[1].colors);
         }
 
         [Fact]
@@ -149,8 +158,11 @@ namespace MMGeneratorTests
         [Fact]
         public void ATerrainThatCannotBeBaked_SaysWhy()
         {
-            Assert.Null(Bake(Hill(), new MMData_TerrainToMesh(), Splat()));
+            Terrain hill = Hill();
+            hill.transform.position = new Vector3(5, 0, 5);
+            Assert.Null(Bake(hill, new MMData_TerrainToMesh(), Splat()));
             Assert.Equal(new[] { MMGenerator.CONVERTION_INFO.TerrainToMesh_Is_Not_Active }, info);
+            Assert.Equal(new Vector3(5, 0, 5), hill.transform.position);
 
             Terrain bare = Hill();
             bare.terrainData.splatPrototypes = new SplatPrototype[0];

@@ -43,6 +43,12 @@ namespace MMGeneratorTests
 
             Assert.Equal(new[] { Material_Has_No_Variable_Color, Material_Has_No_Variable_Texture }, info);
             Assert.All(mesh.colors, _color => Same(Color.red, _color));
+
+            // A renderer without any material bakes as one with a missing material.
+            mesh = Bake(Scene.MeshObject("Cube", Scene.Cube(Vector3.zero, 1)), TextureAndColor(), surface);
+
+            Assert.Equal(new[] { Material_Is_Null, Material_Is_Null }, info);
+            Assert.All(mesh.colors, _color => Same(Color.red, _color));
         }
 
         [Fact]
