@@ -904,33 +904,6 @@ namespace VacuumShaders.MeshMaterializer
         }
 
         /// <summary>
-        /// Returns the base-2 exponent for power-of-two sizes from 2 to 8192; any other value,
-        /// including 1, returns 1.
-        /// </summary>
-        private static int Pow2(int _value)
-        {
-            switch (_value)
-            {
-                case 2: return 1;
-                case 4: return 2;
-                case 8: return 3;
-                case 16: return 4;
-                case 32: return 5;
-                case 64: return 6;
-                case 128: return 7;
-                case 256: return 8;
-                case 512: return 9;
-                case 1024: return 10;
-                case 2048: return 11;
-                case 4096: return 12;
-                case 8192: return 13;
-
-                default:
-                    return 1;
-            }
-        }
-
-        /// <summary>
         /// Removes each listed punctuation mark; letters, digits, spaces, hyphens, underscores and
         /// brackets stay. A null string throws.
         /// </summary>
