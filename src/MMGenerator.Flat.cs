@@ -26,7 +26,7 @@ namespace VacuumShaders.MeshMaterializer
 
 			// A full copy is made only when a generator reads the unflattened mesh. Every branch
 			// that uses originalMesh before flattening sits behind one of these same four flags.
-			if(mmMeshDisplace.isEnabled || mmIndirectLighting.isEnabled || mmAmbientOcclusion.isEnabled || mmMeshThickness.isEnabled)originalMesh = CopyMeshAsOrigianl(ref _originalMesh);
+			if(mmMeshDisplace.isEnabled || mmIndirectLighting.isEnabled || mmAmbientOcclusion.isEnabled || mmMeshThickness.isEnabled)originalMesh = CopyMeshAsOriginal(ref _originalMesh);
 
 			#endregion
 	
@@ -65,13 +65,13 @@ namespace VacuumShaders.MeshMaterializer
 
 			if(mmIndirectLighting.isEnabled)
 			{
-				bool reseteNormals = false;
+				bool resetNormals = false;
 
 				// GenerateIndirectLighting is given one normal per vertex; a missing or mismatched
 				// set is recalculated only for this call.
 				if(originalMesh.normals == null || originalMesh.normals.Length != originalMesh.vertices.Length)
 				{
-					reseteNormals = true;
+					resetNormals = true;
 					originalMesh.RecalculateNormals();
 				}
 
@@ -79,7 +79,7 @@ namespace VacuumShaders.MeshMaterializer
 
 				// Removes the recalculated normals again, so the copy flattened below still has no
 				// normals and the result carries none.
-				if(reseteNormals)originalMesh.normals = null;
+				if(resetNormals)originalMesh.normals = null;
 				
 
 				List<Color> colorsList = new List<Color>();
@@ -346,8 +346,6 @@ namespace VacuumShaders.MeshMaterializer
 						{
 							#region Get Textures
 
-							float max_a;
-
 							float m_a_01 = 0f, 
 							m_a_02 = 0f, 
 							m_a_03 = 0f;
@@ -458,22 +456,22 @@ namespace VacuumShaders.MeshMaterializer
 
 							// Checks only the name; every alpha mode below also requires this
 							// sub-mesh's secondTexture flag.
-							bool bothTex = !string.IsNullOrEmpty(mmMeshMainTexture.texture_2_Name) ? true : false;
+							bool bothTex = !string.IsNullOrEmpty(mmMeshMainTexture.texture_2_Name);
 
 
 							switch(mmMeshMainTexture.alpha)
 							{
 								case MMData_MeshTextureAndColor.ALPHA.One:
-								m_col_01.a = max_a = 1f;
-								m_col_02.a = max_a = max_a;
-								m_col_03.a = max_a = max_a;
+								m_col_01.a = 1f;
+								m_col_02.a = 1f;
+								m_col_03.a = 1f;
 							
 								break;
 							
 								case MMData_MeshTextureAndColor.ALPHA.Zero:
-								m_col_01.a = max_a = 0f;
-								m_col_02.a = max_a = max_a;
-								m_col_03.a = max_a = max_a;
+								m_col_01.a = 0f;
+								m_col_02.a = 0f;
+								m_col_03.a = 0f;
 								break;
 							
 								case MMData_MeshTextureAndColor.ALPHA.MainTextureAlpha:
@@ -616,7 +614,7 @@ namespace VacuumShaders.MeshMaterializer
 				if(mmMeshDisplace.saveType == MMData_MeshDisplace.SAVE_TYPE.SaveToColor || mmMeshDisplace.saveType == MMData_MeshDisplace.SAVE_TYPE.DisplaceVertexAndSaveToColor)
 				{
 					// Reference if color has been colored
-					int[] hasVec = new int[originalMesh.vertexCount];
+					int[] indexColorHasBeenSet = new int[originalMesh.vertexCount];
 					
 					// Set chanel value
 					for(int a = 0; a < originalMesh.subMeshCount; a++)
@@ -629,7 +627,7 @@ namespace VacuumShaders.MeshMaterializer
 							{
 								int tr = flatTriangles[i];
 								
-								if(hasVec[tr] == 0)
+								if(indexColorHasBeenSet[tr] == 0)
 								{
 									// Both arrays are indexed by flat vertex index here. That
 									// works because channelValues_Displace was expanded above, and
@@ -640,7 +638,7 @@ namespace VacuumShaders.MeshMaterializer
 									if(mmMeshDisplace.saveChannel == MMData_MeshDisplace.SAVE_CHANNEL.Red)finalColors[tr] *= new Color(chV, chV, chV, 1);
 									else                                                                    finalColors[tr] *= new Color(    1,     1,     1, chV);
 									
-									hasVec[tr] = 1;
+									indexColorHasBeenSet[tr] = 1;
 								}
 							}
 							
@@ -703,17 +701,17 @@ namespace VacuumShaders.MeshMaterializer
 		#region Helper Methods
 
 
-		private static Mesh CopyMeshAsOrigianl(ref Mesh _origMesh)
+		private static Mesh CopyMeshAsOriginal(ref Mesh _origMesh)
 		{
-			Mesh origMesh = GameObject.Instantiate(_origMesh);
-			origMesh.name = _origMesh.name;
+			Mesh meshCopy = GameObject.Instantiate(_origMesh);
+			meshCopy.name = _origMesh.name;
 
 			for(int i = 0; i < _origMesh.subMeshCount; i++)
 			{
-				origMesh.SetTriangles(_origMesh.GetTriangles(i), i);
+				meshCopy.SetTriangles(_origMesh.GetTriangles(i), i);
 			}
 
-			return origMesh;
+			return meshCopy;
 		}
 
 		/// <summary>
@@ -741,7 +739,7 @@ namespace VacuumShaders.MeshMaterializer
 
 			#region Get Copy Data Ready
 
-			List<Vector3> flatVerticles = new List<Vector3>();
+			List<Vector3> flatVertices = new List<Vector3>();
 			List<List<int>> flatTriangles = new List<List<int>>();
 
 			List<Vector4> flatUV1 = new List<Vector4>();
@@ -796,9 +794,9 @@ namespace VacuumShaders.MeshMaterializer
 					flatTriangles[flatTriangles.Count - 1].Add(currIndex++);
 
 					// Vertices
-					flatVerticles.Add(origVertices[tri_01]);
-					flatVerticles.Add(origVertices[tri_02]);
-					flatVerticles.Add(origVertices[tri_03]);
+					flatVertices.Add(origVertices[tri_01]);
+					flatVertices.Add(origVertices[tri_02]);
+					flatVertices.Add(origVertices[tri_03]);
 
 					// UV
 					if(uv_1)
@@ -882,14 +880,14 @@ namespace VacuumShaders.MeshMaterializer
 
 			// Vertices go in before triangles, because SetTriangles checks its indices against the
 			// current vertex count.
-			flatMesh.vertices = flatVerticles.ToArray();
+			flatMesh.vertices = flatVertices.ToArray();
 			for(int i = 0; i < flatTriangles.Count; i++)flatMesh.SetTriangles(flatTriangles[i].ToArray(), i);
 
 			// SetUVs with Vector4 keeps all four components of each UV set, not only xy.
-			if(uv_1)flatMesh.SetUVs(0, new List<Vector4>(flatUV1));
-			if(uv_2)flatMesh.SetUVs(1, new List<Vector4>(flatUV2));
-			if(uv_3)flatMesh.SetUVs(2, new List<Vector4>(flatUV3));
-			if(uv_4)flatMesh.SetUVs(3, new List<Vector4>(flatUV4));
+			if(uv_1)flatMesh.SetUVs(0, flatUV1);
+			if(uv_2)flatMesh.SetUVs(1, flatUV2);
+			if(uv_3)flatMesh.SetUVs(2, flatUV3);
+			if(uv_4)flatMesh.SetUVs(3, flatUV4);
 			
 			if(normals)     flatMesh.normals = flatNormals.ToArray();
 			if(tangents)    flatMesh.tangents = flatTangents.ToArray();
@@ -909,17 +907,17 @@ namespace VacuumShaders.MeshMaterializer
 
 		private static void RemoveSubMeshes(ref Mesh _mesh)
 		{
-			List<int> totalTrinagles = new List<int>();
+			List<int> totalTriangles = new List<int>();
 			
 			for(int i = 0; i < _mesh.subMeshCount; i++)
 			{
-				totalTrinagles.AddRange(_mesh.GetTriangles(i));
+				totalTriangles.AddRange(_mesh.GetTriangles(i));
 			}
 			
 			// Sub-mesh count drops to 1 before the merged list is assigned. The indices of all
 			// sub-meshes are concatenated in sub-mesh order.
 			_mesh.subMeshCount = 1;
-			_mesh.triangles = totalTrinagles.ToArray();
+			_mesh.triangles = totalTriangles.ToArray();
 		}
 		#endregion
 	}

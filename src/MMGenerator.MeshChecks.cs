@@ -712,7 +712,7 @@ namespace VacuumShaders.MeshMaterializer
 
 
             //Indirect Lighting 
-            if (mmIndirectLighting.isEnabled && mmIndirectLighting.isEnabled)
+            if (mmIndirectLighting.isEnabled)
             {
                 // Missing normals are only reported here; the feature stays on.
                 if (origMesh.normals == null || origMesh.normals.Length != origMesh.vertexCount)
@@ -739,7 +739,7 @@ namespace VacuumShaders.MeshMaterializer
                         {
                             // Probe read of one face. Only whether it throws matters; the pixels
                             // are discarded.
-                            Color[] colors = mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);
+                            mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);
                         }
                         catch
                         {
@@ -797,7 +797,7 @@ namespace VacuumShaders.MeshMaterializer
                 // touch a dirt texture that failed an earlier one.
                 aoDirtTextureCanBeBaked = mmAmbientOcclusion.useDirtTexture;
 
-                if (aoDirtTextureCanBeBaked && (origMesh.uv == null | !(origMesh.uv.Length == origMesh.vertexCount)))
+                if (aoDirtTextureCanBeBaked && (origMesh.uv == null || origMesh.uv.Length != origMesh.vertexCount))
                 {
                     buildInfo.Add(CONVERTION_INFO.Mesh_Has_No_UV);
                     buildInfoFull.Add("(" + renderer.name + ") mesh (" + origMesh.name + ") has no UV. AO DirtTexture will not be baked.");
@@ -1058,9 +1058,9 @@ namespace VacuumShaders.MeshMaterializer
             {
 
                 //Displace texture
-                List<Texture2D> newTextures_2 = new List<Texture2D>();
-                List<Vector2> newTextures_2_Scale = new List<Vector2>();
-                List<Vector2> newTextures_2_Offset = new List<Vector2>();
+                List<Texture2D> newDisplaceTextures = new List<Texture2D>();
+                List<Vector2> newDisplaceTextures_Scale = new List<Vector2>();
+                List<Vector2> newDisplaceTextures_Offset = new List<Vector2>();
 
                 // Displace textures follow the same one-entry-per-submesh layout as the main
                 // texture, with displaceTexturesIDs pointing at the entry to use.
@@ -1072,9 +1072,9 @@ namespace VacuumShaders.MeshMaterializer
                     {
                         buildInfo.Add(CONVERTION_INFO.Material_Is_Null);
                         buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] is null. Vertex displace will not be baked.");
-                        newTextures_2.Add(null);
-                        newTextures_2_Scale.Add(Vector2.zero);
-                        newTextures_2_Offset.Add(Vector2.zero);
+                        newDisplaceTextures.Add(null);
+                        newDisplaceTextures_Scale.Add(Vector2.zero);
+                        newDisplaceTextures_Offset.Add(Vector2.zero);
                     }
                     else if (!materials[i].HasProperty(mmMeshDisplace.textureName))
                     {
@@ -1082,51 +1082,51 @@ namespace VacuumShaders.MeshMaterializer
 
                         buildInfo.Add(CONVERTION_INFO.Material_Has_No_Variable_Texture);
                         buildInfoFull.Add("(" + renderer.name + ") material (" + materials[i].name + ") has no texture parameter with name \"" + mmMeshDisplace.textureName +"\". Vertex displace will not be baked.");
-                        newTextures_2.Add(null);
-                        newTextures_2_Scale.Add(Vector2.zero);
-                        newTextures_2_Offset.Add(Vector2.zero);
+                        newDisplaceTextures.Add(null);
+                        newDisplaceTextures_Scale.Add(Vector2.zero);
+                        newDisplaceTextures_Offset.Add(Vector2.zero);
                     }
                     else
                     {
-                        Texture2D displacetexture = null;
+                        Texture2D displaceTexture = null;
 
                         try
                         {
-                            displacetexture = (Texture2D)materials[i].GetTexture(mmMeshDisplace.textureName);
+                            displaceTexture = (Texture2D)materials[i].GetTexture(mmMeshDisplace.textureName);
                         }
                         catch
                         { }
 
-                        if (displacetexture == null)
+                        if (displaceTexture == null)
                         {
-                            TryProceduralMaterial(materials[i], mmMeshDisplace.textureName, ref displacetexture);
+                            TryProceduralMaterial(materials[i], mmMeshDisplace.textureName, ref displaceTexture);
                         }
 
-                        if (displacetexture == null)
+                        if (displaceTexture == null)
                         {
                             perSubMeshData[i].displace = false;
                              buildInfo.Add(CONVERTION_INFO.Displace_Texture_Is_Null);
                             buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] texture parameter (" + mmMeshDisplace.textureName + ") is empty. Vertex displace will not be baked.");
 
-                            newTextures_2.Add(null);
-                            newTextures_2_Scale.Add(Vector2.zero);
-                            newTextures_2_Offset.Add(Vector2.zero);
+                            newDisplaceTextures.Add(null);
+                            newDisplaceTextures_Scale.Add(Vector2.zero);
+                            newDisplaceTextures_Offset.Add(Vector2.zero);
                         }
-                        else if (!IsTextureReadable(displacetexture))
+                        else if (!IsTextureReadable(displaceTexture))
                         {
                             perSubMeshData[i].displace = false;
                             buildInfo.Add(CONVERTION_INFO.Displace_Texture_Is_Not_Readable);
                             buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] texture parameter (" + mmMeshDisplace.textureName + ") is not readable. Vertex displace texture will not be baked.\nThe texture must have the Read/Write Enabled flag set in the import settings.");
 
-                            newTextures_2.Add(null);
-                            newTextures_2_Scale.Add(Vector2.zero);
-                            newTextures_2_Offset.Add(Vector2.zero);
+                            newDisplaceTextures.Add(null);
+                            newDisplaceTextures_Scale.Add(Vector2.zero);
+                            newDisplaceTextures_Offset.Add(Vector2.zero);
                         }
                         else
                         {
                             try
                             {
-                                displacetexture.GetPixel(0, 0);
+                                displaceTexture.GetPixel(0, 0);
                             }
                             catch
                             {
@@ -1134,50 +1134,50 @@ namespace VacuumShaders.MeshMaterializer
                                 buildInfo.Add(CONVERTION_INFO.Displace_Texture_Is_Not_Readable);
                                 buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] texture parameter (" + mmMeshDisplace.textureName + ") is not readable. Vertex displace will not be baked.");
 
-                                newTextures_2.Add(null);
-                                newTextures_2_Scale.Add(Vector2.zero);
-                                newTextures_2_Offset.Add(Vector2.zero);
+                                newDisplaceTextures.Add(null);
+                                newDisplaceTextures_Scale.Add(Vector2.zero);
+                                newDisplaceTextures_Offset.Add(Vector2.zero);
                                 continue;
                             }
 
                             perSubMeshData[i].displace = true;
 
-                            if (!newTextures_2.Contains(displacetexture))
+                            if (!newDisplaceTextures.Contains(displaceTexture))
                             {
-                                newTextures_2.Add(displacetexture);
-                                newTextures_2_Scale.Add(materials[i].GetTextureScale(mmMeshDisplace.textureName));
-                                newTextures_2_Offset.Add(materials[i].GetTextureOffset(mmMeshDisplace.textureName));
+                                newDisplaceTextures.Add(displaceTexture);
+                                newDisplaceTextures_Scale.Add(materials[i].GetTextureScale(mmMeshDisplace.textureName));
+                                newDisplaceTextures_Offset.Add(materials[i].GetTextureOffset(mmMeshDisplace.textureName));
 
                                 displaceTexturesIDs[i] = i;
                             }
                             else
                             {
-                                displaceTexturesIDs[i] = newTextures_2.IndexOf(displacetexture);
+                                displaceTexturesIDs[i] = newDisplaceTextures.IndexOf(displaceTexture);
 
-                                newTextures_2.Add(null);
-                                newTextures_2_Scale.Add(Vector2.zero);
-                                newTextures_2_Offset.Add(Vector2.zero);
+                                newDisplaceTextures.Add(null);
+                                newDisplaceTextures_Scale.Add(Vector2.zero);
+                                newDisplaceTextures_Offset.Add(Vector2.zero);
                             }
                         }
                     }
                 }
 
-                for (Int32 i = 0; i < newTextures_2.Count; i++)
+                for (Int32 i = 0; i < newDisplaceTextures.Count; i++)
                 {
-                    if (newTextures_2[i] != null)
+                    if (newDisplaceTextures[i] != null)
                     {
                         if (mmMeshDisplace.useMipmap)
                         {
-                            if (newTextures_2[i].mipmapCount == 1)
+                            if (newDisplaceTextures[i].mipmapCount == 1)
                             {
                                 buildInfo.Add(CONVERTION_INFO.Displace_Texture_Has_No_Mipmaps);
                                 buildInfoFull.Add("(" + renderer.name + ") materials[" + i + "] texture parameter (" + mmMeshDisplace.textureName + ") has no mipmaps. Vertex displace will be baked without mipmaps.");
-                                newTextures_2[i] = UnityEngine.Object.Instantiate(newTextures_2[i]);
+                                newDisplaceTextures[i] = UnityEngine.Object.Instantiate(newDisplaceTextures[i]);
                             }
                             else
                             {
-                                Int32 mipmap = (Int32)(Mathf.Lerp(1, newTextures_2[i].mipmapCount - 1, mmMeshDisplace.mipmapBias));
-                                newTextures_2[i] = GetTextureByMipmap(newTextures_2[i], mipmap);
+                                Int32 mipmap = (Int32)(Mathf.Lerp(1, newDisplaceTextures[i].mipmapCount - 1, mmMeshDisplace.mipmapBias));
+                                newDisplaceTextures[i] = GetTextureByMipmap(newDisplaceTextures[i], mipmap);
                             }
                         }
 
@@ -1191,27 +1191,27 @@ namespace VacuumShaders.MeshMaterializer
                         if (mmMeshDisplace.useBlur)
                         {
                             Texture2D blurTexture = null;
-                            BlurTexture(newTextures_2[i], mmMeshDisplace.blurAmount, mmMeshDisplace.blurDownSample, ref blurTexture);
+                            BlurTexture(newDisplaceTextures[i], mmMeshDisplace.blurAmount, mmMeshDisplace.blurDownSample, ref blurTexture);
 
                             if (!mmMeshDisplace.useMipmap)
                             {
-                                newTextures_2[i] = new Texture2D(blurTexture.width, blurTexture.height);
+                                newDisplaceTextures[i] = new Texture2D(blurTexture.width, blurTexture.height);
                             }
                             else
                             {
-                                newTextures_2[i].Resize(blurTexture.width, blurTexture.height);
+                                newDisplaceTextures[i].Resize(blurTexture.width, blurTexture.height);
                             }
-                            newTextures_2[i].SetPixels(blurTexture.GetPixels());
-                            newTextures_2[i].Apply();
-                            newTextures_2[i].wrapMode = TextureWrapMode.Repeat;
+                            newDisplaceTextures[i].SetPixels(blurTexture.GetPixels());
+                            newDisplaceTextures[i].Apply();
+                            newDisplaceTextures[i].wrapMode = TextureWrapMode.Repeat;
 
                             UnityEngine.Object.DestroyImmediate(blurTexture);
                         }
                     }
                 }
-                displaceTextures = newTextures_2.ToArray();
-                displaceTextures_Scale = newTextures_2_Scale.ToArray();
-                displaceTextures_Offset = newTextures_2_Offset.ToArray();
+                displaceTextures = newDisplaceTextures.ToArray();
+                displaceTextures_Scale = newDisplaceTextures_Scale.ToArray();
+                displaceTextures_Offset = newDisplaceTextures_Offset.ToArray();
             }
 
 

@@ -15,7 +15,7 @@ namespace VacuumShaders.MeshMaterializer
 		/// </summary>
 		private static Mesh GenerateOriginal(ref Mesh _originalMesh)
 		{
-			Mesh newMesh = CopyMeshAsOrigianl(ref _originalMesh);
+			Mesh newMesh = CopyMeshAsOriginal(ref _originalMesh);
 			newMesh.name = CorrectName(_originalMesh.name);
 
 			#region Create Colors
@@ -257,7 +257,7 @@ namespace VacuumShaders.MeshMaterializer
 					// terms leave the result unchanged.
 					Color finalColor = Color.white;
 					Color lightmapColor = Color.white;
-					Color indirectConor = Color.white;
+					Color indirectColor = Color.white;
 					Color ambientOcclusionColor = Color.white;
 					Color thicknessMapColor = Color.white;
 
@@ -266,11 +266,11 @@ namespace VacuumShaders.MeshMaterializer
 					{
 						if (mmMeshMainTexture.includeVertexColor)
 						{
-							Color _vColor = meshColors[index];
+							Color vertexColor = meshColors[index];
 							// Vertex alpha is forced to 1 so that only RGB tints the color. Alpha
 							// is decided by the alpha switch below.
-							_vColor.a = 1;
-							finalColor *= _vColor;
+							vertexColor.a = 1;
+							finalColor *= vertexColor;
 						}
 
 						if (!String.IsNullOrEmpty(mmMeshMainTexture.colorName) && perSubMeshData[subMeshIndex].tintColor)
@@ -416,16 +416,16 @@ namespace VacuumShaders.MeshMaterializer
 					if(mmLightmap.isEnabled)
 					{
 						// lightMapTextureOffset holds the scale in xy and the offset in zw.
-						Color l = lightMapTexture.GetPixelBilinear(lightMapTextureOffset.x * uv_Lightmap[index].x + lightMapTextureOffset.z,
+						Color lightmapSample = lightMapTexture.GetPixelBilinear(lightMapTextureOffset.x * uv_Lightmap[index].x + lightMapTextureOffset.z,
 														lightMapTextureOffset.y * uv_Lightmap[index].y + lightMapTextureOffset.w);
-						lightmapColor = DecodeLightmap(l);
+						lightmapColor = DecodeLightmap(lightmapSample);
 					}
 					#endregion Lightmap
 
 					#region Indirect Lighting
 					if (mmIndirectLighting.isEnabled)
 					{
-						indirectConor = meshIndirectLightingColors[index];
+						indirectColor = meshIndirectLightingColors[index];
 					}
 					#endregion Indirect Lighting
 
@@ -444,7 +444,7 @@ namespace VacuumShaders.MeshMaterializer
 					#endregion MeshThickness
 
 					#region Set Color
-					meshVertexColors[index] = GetShaderColor(ref finalColor, ref lightmapColor, ref indirectConor,ref ambientOcclusionColor, ref thicknessMapColor);
+					meshVertexColors[index] = GetShaderColor(ref finalColor, ref lightmapColor, ref indirectColor,ref ambientOcclusionColor, ref thicknessMapColor);
 					#endregion Set Color
 
 

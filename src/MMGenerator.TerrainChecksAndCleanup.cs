@@ -230,7 +230,7 @@ namespace VacuumShaders.MeshMaterializer
                 {
                     try
                     {
-                        Color[] c = mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);
+                        mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);
                     }
 
                     catch
@@ -327,13 +327,13 @@ namespace VacuumShaders.MeshMaterializer
                 // lightmap is later disabled.
                 lightMapTextureOffset = terrain.lightmapScaleOffset;
 
-                LightmapData lie = null;
+                LightmapData lightMapData = null;
 
                 // An index outside LightmapSettings.lightmaps throws. The catch treats that as an
                 // unlightmapped terrain and disables the lightmap.
                 try
                 {
-                    lie = LightmapSettings.lightmaps[terrain.lightmapIndex];
+                    lightMapData = LightmapSettings.lightmaps[terrain.lightmapIndex];
                 }
 
                 catch
@@ -343,9 +343,9 @@ namespace VacuumShaders.MeshMaterializer
                     mmLightmap.isEnabled = false;
                 }
 
-                // When the lightmap is still enabled, lie was assigned, because the catch above
-                // clears isEnabled.
-                if (mmLightmap.isEnabled && lie.lightmapColor == null)
+                // When the lightmap is still enabled, lightMapData was assigned, because the catch
+                // above clears isEnabled.
+                if (mmLightmap.isEnabled && lightMapData.lightmapColor == null)
                 {
                     buildInfo.Add(CONVERTION_INFO.Lightmap_Texture_Is_Null);
                     buildInfoFull.Add("(" + terrain.name + ") lightmap texture is null. Lightmap will not be baked.");
@@ -354,11 +354,11 @@ namespace VacuumShaders.MeshMaterializer
 
                 if (mmLightmap.isEnabled)
                 {
-                    if (IsTextureReadable(lie.lightmapColor))
+                    if (IsTextureReadable(lightMapData.lightmapColor))
                     {
                         try
                         {
-                            lie.lightmapColor.GetPixel(0, 0);
+                            lightMapData.lightmapColor.GetPixel(0, 0);
                         }
                         catch
                         {
@@ -377,10 +377,10 @@ namespace VacuumShaders.MeshMaterializer
                     }
                 }
 
-                if (mmLightmap.isEnabled && lie != null && lie.lightmapColor != null)
+                if (mmLightmap.isEnabled && lightMapData != null && lightMapData.lightmapColor != null)
                 {
                     // valid
-                    lightMapTexture = lie.lightmapColor;
+                    lightMapTexture = lightMapData.lightmapColor;
 
 
                     #region Mipmaps

@@ -236,21 +236,21 @@ namespace VacuumShaders.MeshMaterializer
 
             for (int i = 0; i < renderers.Length; i++)
             {
-                percent = ((float)i / (float)renderers.Length);
+                percent = (float)i / renderers.Length;
 
                 if (callback != null && renderers[i] != null)
                     callback(renderers[i].name + " ", percent);
 
                 // Silencing the callback stops each child conversion from sending its own progress
                 // fractions. Those would overwrite the group-level fraction computed above.
-                ProgressFunction tmpFunction = callback;
+                ProgressFunction callbackOriginal = callback;
                 callback = null;
 
                 // This overwrites _buildInfo and _buildInfoFull on every iteration. Results are
                 // copied into bInfo only for children that produced a mesh.
                 meshes[i] = MaterializeMesh(renderers[i], out _buildInfo, out _buildInfoFull, _data);
 
-                callback = tmpFunction;
+                callback = callbackOriginal;
 
                 if (meshes[i] != null)
                 {
