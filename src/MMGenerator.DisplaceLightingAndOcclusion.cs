@@ -297,23 +297,23 @@ namespace VacuumShaders.MeshMaterializer
                 CubemapFace _face; Vector2 _uv;
                 GetFace(_dirWorld, out _face, out _uv);
 
-                Color _color2;
+                Color _faceColor;
                 switch (_face)
                 {
 
-                    case CubemapFace.PositiveX: _color2 = textureX.GetPixelBilinear(_uv.x, _uv.y); break;
-                    case CubemapFace.PositiveY: _color2 = textureY.GetPixelBilinear(_uv.x, _uv.y); break;
-                    case CubemapFace.PositiveZ: _color2 = textureZ.GetPixelBilinear(_uv.x, _uv.y); break;
-                    case CubemapFace.NegativeX: _color2 = textureMX.GetPixelBilinear(_uv.x, _uv.y); break;
-                    case CubemapFace.NegativeY: _color2 = textureMY.GetPixelBilinear(_uv.x, _uv.y); break;
-                    case CubemapFace.NegativeZ: _color2 = textureMZ.GetPixelBilinear(_uv.x, _uv.y); break;
-                    default: _color2 = Color.white; break;
+                    case CubemapFace.PositiveX: _faceColor = textureX.GetPixelBilinear(_uv.x, _uv.y); break;
+                    case CubemapFace.PositiveY: _faceColor = textureY.GetPixelBilinear(_uv.x, _uv.y); break;
+                    case CubemapFace.PositiveZ: _faceColor = textureZ.GetPixelBilinear(_uv.x, _uv.y); break;
+                    case CubemapFace.NegativeX: _faceColor = textureMX.GetPixelBilinear(_uv.x, _uv.y); break;
+                    case CubemapFace.NegativeY: _faceColor = textureMY.GetPixelBilinear(_uv.x, _uv.y); break;
+                    case CubemapFace.NegativeZ: _faceColor = textureMZ.GetPixelBilinear(_uv.x, _uv.y); break;
+                    default: _faceColor = Color.white; break;
                 }
 
                 // Contrast pivots around mid grey (0.5): a sample of 0.8 with contrast 2 becomes
                 // 1.1, which is then tinted by skyColor and scaled by intensity. Alpha is forced
                 // to 1.
-                _color[i] = _indirectLighting.skyColor * ((_color2 - Color.gray) * _indirectLighting.contrast + Color.gray) * _indirectLighting.intensity;
+                _color[i] = _indirectLighting.skyColor * ((_faceColor - Color.gray) * _indirectLighting.contrast + Color.gray) * _indirectLighting.intensity;
                 _color[i].a = 1;
             }
 
@@ -364,7 +364,7 @@ namespace VacuumShaders.MeshMaterializer
             {
                 // Progress is reported every 100 vertices as a fraction in [0, 1).
                 if (callback != null && v % 100 == 0)
-                    callback.Invoke("Generating Indirect Lighting ", (float)v / (float)_vertices.Length);
+                    callback.Invoke("Generating Indirect Lighting ", (float)v / _vertices.Length);
 
                 Vector3 _position = _transform.TransformPoint(_vertices[v]);
                 Vector3 _normal = _transform.TransformDirection(_normals[v]);
@@ -474,7 +474,7 @@ namespace VacuumShaders.MeshMaterializer
             //Texture
             bool _useTexture = false;
             if (_mmAmbientOcclusion.useDirtTexture)
-                _useTexture = TextureCanBeBacked(_mmAmbientOcclusion.dirtTexture, _mesh);
+                _useTexture = TextureCanBeBaked(_mmAmbientOcclusion.dirtTexture, _mesh);
 
 
             //Generate AO (Disabled)
@@ -573,7 +573,7 @@ namespace VacuumShaders.MeshMaterializer
             for (int v = 0; v < _mesh.vertexCount; v++)
             {
                 if (callback != null && v % 100 == 0)
-                    callback.Invoke("Generating Ambient Occlusion ", (float)v / (float)_mesh.vertexCount);
+                    callback.Invoke("Generating Ambient Occlusion ", (float)v / _mesh.vertexCount);
 
                 Vector3 _normal = _normals[v];
                 Vector3 _vertex_Pos = _transform.TransformPoint(_vertices[v]);
@@ -593,26 +593,26 @@ namespace VacuumShaders.MeshMaterializer
 
                     //Direction rotation
                     Quaternion directionRotation = Quaternion.FromToRotation(Vector3.up, _normal_World);
-                    Vector3 dir_TO_SELECT = directionRotation * direction_Local;
+                    Vector3 rayDirection = directionRotation * direction_Local;
                     // The ray starts 0.1 units back along the reflected direction rather than on
                     // the surface itself.
-                    Vector3 reflect = Vector3.Reflect(dir_TO_SELECT, _normal_World);
+                    Vector3 reflect = Vector3.Reflect(rayDirection, _normal_World);
 
                     //Final direction
-                    dir_TO_SELECT *= (_mmAmbientOcclusion.range / dir_TO_SELECT.magnitude);
+                    rayDirection *= (_mmAmbientOcclusion.range / rayDirection.magnitude);
 
                     //Raycast
                     RaycastHit hitData;
                     // Hits nearer than GetMinRange are ignored so the ray does not count the
                     // surface it starts on. A kept hit adds more the closer it is: distance 0.25
                     // with range 1 adds 0.75, and a hit at or beyond range adds 0.
-                    if (_meshCollider.Raycast(new Ray(_vertex_Pos - (reflect * 0.1f), dir_TO_SELECT), out hitData, Vector3.Magnitude(dir_TO_SELECT)) && hitData.distance > MMData_AmbientOcclusion.GetMinRange())
+                    if (_meshCollider.Raycast(new Ray(_vertex_Pos - (reflect * 0.1f), rayDirection), out hitData, Vector3.Magnitude(rayDirection)) && hitData.distance > MMData_AmbientOcclusion.GetMinRange())
                     {
                         value += Mathf.Clamp01(1 - (hitData.distance / _mmAmbientOcclusion.range));
                     }
                 }
 
-                _ao[v] = (value);
+                _ao[v] = value;
             }
 
             //Delete collider
@@ -634,7 +634,7 @@ namespace VacuumShaders.MeshMaterializer
                 for (int v = 0; v < _mesh.vertexCount; v++)
                 {
                     if (callback != null && v % 100 == 0)
-                        callback.Invoke("Generating Ambient Occlusion ", (float)v / (float)_mesh.vertexCount);
+                        callback.Invoke("Generating Ambient Occlusion ", (float)v / _mesh.vertexCount);
 
                     List<int> _vList = new List<int>();
                     _vList.Add(v);
@@ -675,7 +675,7 @@ namespace VacuumShaders.MeshMaterializer
             UnityEngine.Random.InitState(1);
 
             //Disable mesh displace
-            Mesh _displaceMesh = null;
+            Mesh _previousSharedMesh = null;
             // While displacement is enabled, the renderer is temporarily given _mesh, so the
             // occlusion renders see that mesh. The previous sharedMesh is put back after
             // rendering.
@@ -683,12 +683,12 @@ namespace VacuumShaders.MeshMaterializer
             {
                 if (_transform.GetComponent<MeshFilter>() != null)
                 {
-                    _displaceMesh = _transform.GetComponent<MeshFilter>().sharedMesh;
+                    _previousSharedMesh = _transform.GetComponent<MeshFilter>().sharedMesh;
                     _transform.GetComponent<MeshFilter>().sharedMesh = _mesh;
                 }
                 else if (_transform.GetComponent<SkinnedMeshRenderer>() != null)
                 {
-                    _displaceMesh = _transform.GetComponent<SkinnedMeshRenderer>().sharedMesh;
+                    _previousSharedMesh = _transform.GetComponent<SkinnedMeshRenderer>().sharedMesh;
                     _transform.GetComponent<SkinnedMeshRenderer>().sharedMesh = _mesh;
                 }
             }
@@ -741,7 +741,7 @@ namespace VacuumShaders.MeshMaterializer
             for (int v = 0; v < _mesh.vertexCount; v++)
             {
                 if (callback != null && v % 100 == 0)
-                    callback.Invoke("Generating Ambient Occlusion ", (float)v / (float)_mesh.vertexCount);
+                    callback.Invoke("Generating Ambient Occlusion ", (float)v / _mesh.vertexCount);
 
                 Vector3 _position = _transform.TransformPoint(_vertices[v]);
                 Vector3 _normal = _transform.TransformDirection(_normals[v]);
@@ -778,15 +778,15 @@ namespace VacuumShaders.MeshMaterializer
 
 
             //Revert Mesh Displace
-            if (_displaceMesh != null)
+            if (_previousSharedMesh != null)
             {
                 if (_transform.GetComponent<MeshFilter>() != null)
                 {
-                    _transform.GetComponent<MeshFilter>().sharedMesh = _displaceMesh;
+                    _transform.GetComponent<MeshFilter>().sharedMesh = _previousSharedMesh;
                 }
                 else if (_transform.GetComponent<SkinnedMeshRenderer>() != null)
                 {
-                    _transform.GetComponent<SkinnedMeshRenderer>().sharedMesh = _displaceMesh;
+                    _transform.GetComponent<SkinnedMeshRenderer>().sharedMesh = _previousSharedMesh;
                 }
             }
 

@@ -1,4 +1,3 @@
-#pragma warning disable 0219
 using System.Collections.Generic;
 using UnityEngine;
 using VacuumShaders.MeshMaterializer.Internal;
@@ -24,7 +23,6 @@ namespace VacuumShaders.MeshMaterializer
         private static Color[] GenerateMeshThickness(Mesh _mesh, Transform _transform, MMData_MeshThickness _mmThickness)
         {
             if (_mmThickness == null) _mmThickness = new MMData_MeshThickness();
-            Vector2[] _texcoords = _mesh.uv;
 
             float[] meshThickness = null;
             Color[] meshThicknessColors = null;
@@ -155,14 +153,14 @@ namespace VacuumShaders.MeshMaterializer
 
                 Vector3 normal = normals[i];
                 Vector3 origPos = _transform.TransformPoint(vertices[i]);
-                Vector3 normalPod = _transform.TransformPoint(vertices[i] + normal);
-                Vector3 normalDir = (normalPod - origPos).normalized;
+                Vector3 normalPos = _transform.TransformPoint(vertices[i] + normal);
+                Vector3 normalDir = (normalPos - origPos).normalized;
 
                 // Rays run 2.5 times rayLength, and hits are weighted against that length.
                 // Example: rayLength 1 gives 2.5, and a hit at distance 1 adds 1 - 1/2.5 = 0.6.
                 float rayLengthCorrectScale = _mmThickness.rayLength * 2.5f;
 
-                float angls = 0;
+                float hitWeightSum = 0;
 
                 for (int j = 0; j < _mmThickness.rayCount; j++)
                 {
@@ -175,32 +173,32 @@ namespace VacuumShaders.MeshMaterializer
                     Vector3 randomRayNormalWay = Quaternion.Euler(difX, difY, difZ) * Vector3.up;
 
                     // Rotate random ray
-                    Quaternion QRotate = Quaternion.FromToRotation(Vector3.up, normalDir);
-                    Vector3 shootPodRot = QRotate * randomRayNormalWay;
+                    Quaternion normalRotation = Quaternion.FromToRotation(Vector3.up, normalDir);
+                    Vector3 rayDirection = normalRotation * randomRayNormalWay;
 
                     // Reflected ray
-                    Vector3 reflectPod = Vector3.Reflect(shootPodRot, normalDir);
+                    Vector3 reflectDirection = Vector3.Reflect(rayDirection, normalDir);
 
                     // Normalize ray length
-                    shootPodRot *= (rayLengthCorrectScale) / shootPodRot.magnitude;
+                    rayDirection *= (rayLengthCorrectScale) / rayDirection.magnitude;
 
                     RaycastHit hit;
                     // The origin is pulled back by a tenth of the reflected direction. Hits no
                     // farther than the minimum range are ignored, so faces at the starting vertex
                     // do not count.
-                    if (collider.Raycast(new Ray(origPos - reflectPod * 0.1f, shootPodRot), out hit, Vector3.Magnitude(shootPodRot)))
+                    if (collider.Raycast(new Ray(origPos - reflectDirection * 0.1f, rayDirection), out hit, Vector3.Magnitude(rayDirection)))
                     {
                         if (hit.distance > MMData_MeshThickness.GetMinRange())
                         {
-                            angls += Mathf.Clamp01(1.0f - hit.distance / rayLengthCorrectScale);
+                            hitWeightSum += Mathf.Clamp01(1.0f - hit.distance / rayLengthCorrectScale);
                         }
                     }
                 }
 
                 // Each hit adds up to 1, so the value falls as more rays hit, and hit closer.
-                // Example: 4 rays with two hits at half the scaled length give angls = 1 and a
-                // value of 1 - 1/4 = 0.75.
-                thicknessValues[i] = 1 - angls / _mmThickness.rayCount;
+                // Example: 4 rays with two hits at half the scaled length give hitWeightSum = 1
+                // and a value of 1 - 1/4 = 0.75.
+                thicknessValues[i] = 1 - hitWeightSum / _mmThickness.rayCount;
             }
 
             Object.DestroyImmediate(collider);
@@ -291,8 +289,6 @@ namespace VacuumShaders.MeshMaterializer
 
             Vector3[] normals = _mesh.normals;
 
-            int origLayer = _transform.gameObject.layer;
-
             // OCCLUsion Camera Init
             occlusionGO = new GameObject();
 
@@ -306,7 +302,7 @@ namespace VacuumShaders.MeshMaterializer
             // Pixels where nothing within the far plane is drawn keep this white clear colour.
             occlusionCamera.backgroundColor = Color.white;
 
-            occlusionCamera.cullingMask = (int)_mmThickness.layerMask;
+            occlusionCamera.cullingMask = _mmThickness.layerMask.value;
 
             occlusionCamera.fieldOfView = 100;
             occlusionCamera.nearClipPlane = 0.001f;
@@ -324,8 +320,6 @@ namespace VacuumShaders.MeshMaterializer
             occlusionCamera.targetTexture = rt;
             occlusionCamera.pixelRect = new Rect(0, 0, RenderTexture.active.width, RenderTexture.active.height);
 
-
-            OcclusionRenderCamera cam = occlusionCamera.GetComponent<OcclusionRenderCamera>();
 
             // Create vertexAO array
             float[] thicknessValues = new float[_mesh.vertexCount];
@@ -348,17 +342,17 @@ namespace VacuumShaders.MeshMaterializer
                 // The camera sits on the vertex and looks along the reversed normal.
                 occlusionGO.transform.LookAt(surfacePos + surfaceNormal);
 
-                cam.isRendering = true;
+                occCam.isRendering = true;
                 occlusionCamera.Render();
                 // Spins until the OcclusionRenderCamera component clears isRendering;
                 // vertexAOValue is read only after that.
                 do
                 {
                 }
-                while (cam.isRendering);
+                while (occCam.isRendering);
 
                 // Only the red channel is used as the vertex value.
-                thicknessValues[i] = cam.vertexAOValue.r;
+                thicknessValues[i] = occCam.vertexAOValue.r;
             }
 
             if (recalculateNormals)
@@ -376,8 +370,6 @@ namespace VacuumShaders.MeshMaterializer
             RenderTexture.active = renderPrev;
 
             GameObject.DestroyImmediate(occlusionGO);
-
-            _transform.gameObject.layer = origLayer;
 
             UnityEngine.Random.InitState(1);
             InvertMesh(_mesh);
@@ -756,8 +748,8 @@ namespace VacuumShaders.MeshMaterializer
 
             Material mat = new Material(shader);
 
-            int rtWidth = (int)((float)_srcTexture.width / Mathf.Pow(2, _downSample));
-            int rtHeight = (int)((float)_srcTexture.height / Mathf.Pow(2, _downSample));
+            int rtWidth = (int)(_srcTexture.width / Mathf.Pow(2, _downSample));
+            int rtHeight = (int)(_srcTexture.height / Mathf.Pow(2, _downSample));
 
             if (rtWidth < 4) rtWidth = 4;
             if (rtHeight < 4) rtHeight = 4;
@@ -863,7 +855,7 @@ namespace VacuumShaders.MeshMaterializer
         /// <summary>
         /// Requires a texture, one UV per vertex, and readable pixels.
         /// </summary>
-        private static bool TextureCanBeBacked(Texture2D _texture, Mesh origMesh)
+        private static bool TextureCanBeBaked(Texture2D _texture, Mesh _mesh)
         {
             bool result = true;
 
@@ -874,7 +866,7 @@ namespace VacuumShaders.MeshMaterializer
 
             if (result)
             {
-                if (origMesh.uv == null || origMesh.uv.Length != origMesh.vertexCount)
+                if (_mesh.uv == null || _mesh.uv.Length != _mesh.vertexCount)
                 {
                     result = false;
                 }
@@ -905,7 +897,7 @@ namespace VacuumShaders.MeshMaterializer
 
         /// <summary>
         /// Removes each listed punctuation mark; letters, digits, spaces, hyphens, underscores and
-        /// brackets stay. A null string throws.
+        /// parentheses stay. A null string throws.
         /// </summary>
         public static string CorrectName(string _str)
         {
