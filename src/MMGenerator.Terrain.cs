@@ -417,10 +417,10 @@ namespace VacuumShaders.MeshMaterializer
 
                     if (mmLightmap.isEnabled)
                     {
-                        Color[] flatLightmapraceinTexcoord = null;
+                        Color[] flatLightmapTexcoord = null;
                         if (mmLightmap.samplingType == MMData_Lightmap.SAMPLING_TYPE.FlatHard || mmLightmap.samplingType == MMData_Lightmap.SAMPLING_TYPE.FlatSmoother)
                         {
-                            flatLightmapraceinTexcoord = new Color[m.triangles.Length / 3];
+                            flatLightmapTexcoord = new Color[m.triangles.Length / 3];
                             currentIndex = -1;
 
                             for (int i = 0; i < currentTriangles.Length; i += 3)
@@ -437,7 +437,7 @@ namespace VacuumShaders.MeshMaterializer
                                 // lightmap space, because the transform is linear.
                                 Color lightmapColor = lightMapTexture.GetPixelBilinear((uv1.x + uv2.x + uv3.x) / 3, (uv1.y + uv2.y + uv3.y) / 3);
 
-                                flatLightmapraceinTexcoord[++currentIndex] = DecodeLightmap(lightmapColor);
+                                flatLightmapTexcoord[++currentIndex] = DecodeLightmap(lightmapColor);
                             }
                         }
 
@@ -462,7 +462,7 @@ namespace VacuumShaders.MeshMaterializer
                                     break;
 
                                 case MMData_Lightmap.SAMPLING_TYPE.FlatHard:
-                                    Color cFH = flatLightmapraceinTexcoord[i / 3];
+                                    Color cFH = flatLightmapTexcoord[i / 3];
                                     c3 = cFH;
                                     c2 = cFH;
                                     c1 = cFH;
@@ -476,7 +476,7 @@ namespace VacuumShaders.MeshMaterializer
                                     break;
 
                                 case MMData_Lightmap.SAMPLING_TYPE.FlatSmoother:
-                                    Color cFH2 = (lightmapTexcoord[t1] + lightmapTexcoord[t2] + lightmapTexcoord[t3] + flatLightmapraceinTexcoord[i / 3]) / 4;
+                                    Color cFH2 = (lightmapTexcoord[t1] + lightmapTexcoord[t2] + lightmapTexcoord[t3] + flatLightmapTexcoord[i / 3]) / 4;
                                     c3 = cFH2;
                                     c2 = cFH2;
                                     c1 = cFH2;
@@ -590,15 +590,14 @@ namespace VacuumShaders.MeshMaterializer
                 {
                     for (int i = 0; i < m.vertexCount; i++)
                     {
-                        Color ca = mmTerrainTexture.isEnabled ? terrainTexturesTexcoord[i] : Color.white;
-                        Color cb = mmAmbientOcclusion.isEnabled ? terrainAmbientOcclussionTexcoord[i] : Color.white;
-                        Color cc = Color.white;
-                        Color cd = mmIndirectLighting.isEnabled ? indirectLightingTexcoord[i] : Color.white;
-                        Color ce = mmLightmap.isEnabled ? lightmapTexcoord[i] : Color.white;
+                        Color terrainTextureColor = mmTerrainTexture.isEnabled ? terrainTexturesTexcoord[i] : Color.white;
+                        Color ambientOcclusionColor = mmAmbientOcclusion.isEnabled ? terrainAmbientOcclussionTexcoord[i] : Color.white;
+                        Color thicknessColor = Color.white;
+                        Color indirectLightingColor = mmIndirectLighting.isEnabled ? indirectLightingTexcoord[i] : Color.white;
+                        Color lightmapColor = mmLightmap.isEnabled ? lightmapTexcoord[i] : Color.white;
 
-                        // The argument order is terrain texture, lightmap, indirect lighting,
-                        // ambient occlusion, then white. It does not follow the ca..ce naming.
-                        colors[i] = GetShaderColor(ref ca, ref ce, ref cd, ref cb, ref cc);
+                        // A terrain bakes no thickness, so that term stays white.
+                        colors[i] = GetShaderColor(ref terrainTextureColor, ref lightmapColor, ref indirectLightingColor, ref ambientOcclusionColor, ref thicknessColor);
                     }
                 }
 
@@ -650,10 +649,11 @@ namespace VacuumShaders.MeshMaterializer
         /// </summary>
         static void GenerateTerrainAmbientOcclusionTexture_ForSingleMesh(Mesh _mesh)
         {
-            Color[] ary = GenerateMeshAmbientOcclusion(_mesh, terrainOriginalTransform, mmAmbientOcclusion);
+            Color[] ambientOcclusionColors = GenerateMeshAmbientOcclusion(_mesh, terrainOriginalTransform, mmAmbientOcclusion);
             if (terrainAmbientOcclussionTexture != null)
             {
-                // SetPixels below needs ary to hold width * height colours, one per vertex.
+                // SetPixels below needs ambientOcclusionColors to hold width * height colours, one
+                // per vertex.
                 terrainAmbientOcclussionTexture.Resize(mmTerrainToMesh.vertexCountHorizontal, mmTerrainToMesh.vertexCountVertical, TextureFormat.ARGB32, false);
             }
             else
@@ -661,7 +661,7 @@ namespace VacuumShaders.MeshMaterializer
                 terrainAmbientOcclussionTexture = new Texture2D(mmTerrainToMesh.vertexCountHorizontal, mmTerrainToMesh.vertexCountVertical, TextureFormat.ARGB32, false);
             }
             terrainAmbientOcclussionTexture.wrapMode = TextureWrapMode.Clamp;
-            terrainAmbientOcclussionTexture.SetPixels(ary);
+            terrainAmbientOcclussionTexture.SetPixels(ambientOcclusionColors);
             terrainAmbientOcclussionTexture.Apply();
 
             if (mmAmbientOcclusion.useBlur)
@@ -705,7 +705,7 @@ namespace VacuumShaders.MeshMaterializer
             for (int z = 0; z < _meshes.Length; z++)
             {
                 if (callbackOriginal != null)
-                    callbackOriginal("Generating Ambient Occlusion [chunk " + z + " of " + _meshes.Length + "] ", (float)z / (float)_meshes.Length);
+                    callbackOriginal("Generating Ambient Occlusion [chunk " + z + " of " + _meshes.Length + "] ", (float)z / _meshes.Length);
                 ambientOcclusionData.Add(GenerateMeshAmbientOcclusion(_meshes[z], terrainOriginalTransform, mmAmbientOcclusion));
             }
             

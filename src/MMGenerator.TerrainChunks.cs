@@ -20,17 +20,17 @@ namespace VacuumShaders
 			    
 			    // These are quad counts per chunk side. The floor of 1 keeps the step division
 			    // below finite.
-			    int _vertexCountVertical = mmTerrainToMesh.vertexCountVertical - 1;
-			    int _vertexCountHorizontal = mmTerrainToMesh.vertexCountHorizontal - 1;
+			    int _quadCountVertical = mmTerrainToMesh.vertexCountVertical - 1;
+			    int _quadCountHorizontal = mmTerrainToMesh.vertexCountHorizontal - 1;
 			    
-			    if (_vertexCountVertical < 1)
+			    if (_quadCountVertical < 1)
 			    {
-			        _vertexCountVertical = 1;
+			        _quadCountVertical = 1;
 			    }
 			    
-			    if (_vertexCountHorizontal < 1)
+			    if (_quadCountHorizontal < 1)
 			    {
-			        _vertexCountHorizontal = 1;
+			        _quadCountHorizontal = 1;
 			    }
 			    
 			    int meshIndex = -1;
@@ -39,45 +39,45 @@ namespace VacuumShaders
 			    {
 			        for (int chunkIndex_V = 0; chunkIndex_V < mmTerrainToMesh.chunkCountVertical; chunkIndex_V++)
 			        {
-			            float _chunkH_Width = terrain.terrainData.size.x / (float) mmTerrainToMesh.chunkCountHorizontal;
-			            float _H_StartOffset = ((float)chunkIndex_H) * _chunkH_Width;
+			            float _chunkH_Width = terrain.terrainData.size.x / mmTerrainToMesh.chunkCountHorizontal;
+			            float _H_StartOffset = chunkIndex_H * _chunkH_Width;
 			            
-			            float _chunkV_Length = terrain.terrainData.size.z / (float) mmTerrainToMesh.chunkCountVertical;
-			            float _V_StartOffset = ((float)chunkIndex_V) * _chunkV_Length;
+			            float _chunkV_Length = terrain.terrainData.size.z / mmTerrainToMesh.chunkCountVertical;
+			            float _V_StartOffset = chunkIndex_V * _chunkV_Length;
 			            
 			            if (callback != null)
 			            {
 			                // Reports the chunk about to be built, zero-based, so the first call
 			                // sends fraction 0.
-			                callback("Generating chunk [" + (meshIndex+1) + " of " + _terrainMeshes.Length + "]  ", (1.0f+meshIndex)/(float)(mmTerrainToMesh.chunkCountHorizontal * mmTerrainToMesh.chunkCountVertical));
+			                callback("Generating chunk [" + (meshIndex+1) + " of " + _terrainMeshes.Length + "]  ", (1.0f+meshIndex)/(mmTerrainToMesh.chunkCountHorizontal * mmTerrainToMesh.chunkCountVertical));
 			            }
 			            
-			            float _vertexStepHorizontal = _chunkH_Width / (float) _vertexCountHorizontal;
-			            float _vertexStepVertical = _chunkV_Length / (float) _vertexCountVertical;
+			            float _vertexStepHorizontal = _chunkH_Width / _quadCountHorizontal;
+			            float _vertexStepVertical = _chunkV_Length / _quadCountVertical;
 			            
 			            
 			            // Rows run along z and columns along x: quads+1 vertices plus one border
 			            // vertex at each end. With vertexCount 4 that gives 6 per side and 36
 			            // vertices.
-			            int _vers_X = _vertexCountVertical + 1 + 2;
-			            int _vers_Y = _vertexCountHorizontal + 1 + 2;
+			            int _rowCount = _quadCountVertical + 1 + 2;
+			            int _columnCount = _quadCountHorizontal + 1 + 2;
 			            
-			            List<Vector3> _vertices = new List<Vector3>(_vers_Y * _vers_X);
+			            List<Vector3> _vertices = new List<Vector3>(_columnCount * _rowCount);
 			            // (quads+2) squared border-inclusive quads, two triangles each. For counts
 			            // of 4: 5*5*2*3 = 150 entries.
-			            List<int> _triangleIndex = new List<int>( (_vertexCountVertical + 2) * (_vertexCountHorizontal + 2) * 2 * 3 );
-			            Vector2[] _uvs = new Vector2[_vers_Y * _vers_X];
+			            List<int> _triangleIndex = new List<int>( (_quadCountVertical + 2) * (_quadCountHorizontal + 2) * 2 * 3 );
+			            Vector2[] _uvs = new Vector2[_columnCount * _rowCount];
 			            
 			            int index = -1;
-			            for (int i = 0; i < _vers_X; i++)
+			            for (int i = 0; i < _rowCount; i++)
 			            {
-			                for ( int j = 0; j < _vers_Y; j++)
+			                for ( int j = 0; j < _columnCount; j++)
 			                {
 			                    // Each axis starts one step before the chunk so the border ring
 			                    // lies outside it. For a 100-wide terrain in 2 chunks with 3
 			                    // quads, the step is 16.67 and the first vertex of chunk 0 sits at
 			                    // x = -16.67.
-			                    Vector3 vertexPosition = new Vector3((_H_StartOffset + ((float)j)*_vertexStepHorizontal)- (_vertexStepHorizontal), 0, (_V_StartOffset + ((float)i) * _vertexStepVertical) - (_vertexStepVertical));
+			                    Vector3 vertexPosition = new Vector3((_H_StartOffset + j*_vertexStepHorizontal)- (_vertexStepHorizontal), 0, (_V_StartOffset + i * _vertexStepVertical) - (_vertexStepVertical));
 			                    vertexPosition.y = terrain.SampleHeight(vertexPosition);
 			                    
 			                    index++;
@@ -91,15 +91,14 @@ namespace VacuumShaders
 			            int lowIndex = 0;
 			            int highIndex = 0;
 			            
-			            index = -1;
-			            for (int i=0;i < _vertexCountVertical + 2; i ++)
+			            for (int i=0;i < _quadCountVertical + 2; i ++)
 			            {
-			                // Row stride is quads+3 vertices, the same as _vers_Y. highIndex gains
+			                // Row stride is quads+3 vertices, the same as _columnCount. highIndex gains
 			                // one stride before first use, so it always holds the start of the
 			                // next row.
-			                lowIndex =  i * (_vertexCountHorizontal + 2 + 1);
-			                highIndex += _vertexCountHorizontal + 2 + 1;
-			                for (int j = 0; j < _vertexCountHorizontal + 2; j++)
+			                lowIndex =  i * (_quadCountHorizontal + 2 + 1);
+			                highIndex += _quadCountHorizontal + 2 + 1;
+			                for (int j = 0; j < _quadCountHorizontal + 2; j++)
 			                {
 			                    // Keep this corner order. The Original relink in
 			                    // GenerateTerrainFinalChunks rebuilds triangles in exactly this
@@ -111,8 +110,6 @@ namespace VacuumShaders
 			                    _triangleIndex.Add(lowIndex +  j + 1);
 			                    _triangleIndex.Add(lowIndex +  j);
 			                    _triangleIndex.Add(highIndex +  j + 1);
-			                    
-			                    index+=6;
 			                }
 			            }
 			            
@@ -206,7 +203,7 @@ namespace VacuumShaders
 			        Color[] _textureColors = new Color[_vertexCountHorizontal * _vertexCountVertical];
 			        // Left empty when the lightmap is off. It is only indexed when
 			        // mmLightmap.isEnabled.
-			        Color[] _lightMapColors = new Color[mmLightmap.isEnabled == true ? _vertexCountHorizontal * _vertexCountVertical : 0];;
+			        Color[] _lightMapColors = new Color[mmLightmap.isEnabled == true ? _vertexCountHorizontal * _vertexCountVertical : 0];
 			        
 			        Color[] _indirectColors = null;
 			        Color[] _aoColors = null;
@@ -215,16 +212,16 @@ namespace VacuumShaders
 			        {
 			            // The static callback is cleared while GenerateIndirectLighting runs and
 			            // restored afterwards. The local copy is the one that reports progress.
-			            ProgressFunction tempProgressFunction = callback;
+			            ProgressFunction callbackOriginal = callback;
 			            callback = null;
 			        
 			            int maxCount = mmTerrainToMesh.chunkCountHorizontal * mmTerrainToMesh.chunkCountVertical;
-			            if (tempProgressFunction != null)
-			                tempProgressFunction("Generating Indirect Lighting [chunk " + _meshIndex + " of " + maxCount + "] ", _meshIndex / (float) maxCount);
+			            if (callbackOriginal != null)
+			                callbackOriginal("Generating Indirect Lighting [chunk " + _meshIndex + " of " + maxCount + "] ", _meshIndex / (float) maxCount);
 			        
 			            _indirectColors = GenerateIndirectLighting(_orgMesh.vertices, _orgMesh.normals, terrain.transform, mmIndirectLighting);
 			        
-			            callback = tempProgressFunction;
+			            callback = callbackOriginal;
 			            
 			        }
 			        
@@ -249,14 +246,14 @@ namespace VacuumShaders
 			            
 			                // When no dirt texture can be baked, white leaves the shadow colour
 			                // unchanged in the products below.
-			                Color _aoDirtTextPixclColor = aoDirtTextureCanBeBaked? mmAmbientOcclusion.dirtTexture.GetPixelBilinear (orgMeshUVs[i].x * mmAmbientOcclusion.dirtTextureUVScale, orgMeshUVs[i].y * mmAmbientOcclusion.dirtTextureUVScale) : Color.white;
+			                Color _aoDirtTexturePixelColor = aoDirtTextureCanBeBaked? mmAmbientOcclusion.dirtTexture.GetPixelBilinear (orgMeshUVs[i].x * mmAmbientOcclusion.dirtTextureUVScale, orgMeshUVs[i].y * mmAmbientOcclusion.dirtTextureUVScale) : Color.white;
 			            
 			                if (aoDirtTextureCanBeBaked == true && mmAmbientOcclusion.dirtTextureMaskWithAlpha == true)
 			                {
 			                    // Dirt alpha scales the occlusion amount. With ao 0.4 and alpha
 			                    // 0.5 the result is 1 - 0.6*0.5 = 0.7; alpha 0 removes occlusion
 			                    // entirely.
-			                    _ao = 1.0f - ((1.0f - _ao) *  _aoDirtTextPixclColor.a);
+			                    _ao = 1.0f - ((1.0f - _ao) *  _aoDirtTexturePixelColor.a);
 			                }
 			            
 			                if (mmAmbientOcclusion.saveChannel == MMData_AmbientOcclusion.SAVE_CHANNEL.RGB)
@@ -264,11 +261,11 @@ namespace VacuumShaders
 			                    if (aoDirtTextureCanBeBaked == true)
 			                    {
 			                        // ao 1 gives white, ao 0 gives shadowColor times dirt.
-			                        _aoColors[i] = Color.Lerp (mmAmbientOcclusion.shadowColor * _aoDirtTextPixclColor * (1.0f- _ao), Color.white, _ao);
+			                        _aoColors[i] = Color.Lerp (mmAmbientOcclusion.shadowColor * _aoDirtTexturePixelColor * (1.0f- _ao), Color.white, _ao);
 			                    }
 			                    else
 			                    {
-			                        _aoColors[i] = Color.Lerp (mmAmbientOcclusion.shadowColor * _aoDirtTextPixclColor * (1.0f- _ao), Color.white, _ao);
+			                        _aoColors[i] = Color.Lerp (mmAmbientOcclusion.shadowColor * _aoDirtTexturePixelColor * (1.0f- _ao), Color.white, _ao);
 			                    }
 			                
 			                    _aoColors[i].a = 1.0f;
@@ -278,7 +275,7 @@ namespace VacuumShaders
 			                    if (aoDirtTextureCanBeBaked == true)
 			                    {
 			                        // RGB stays white and only alpha carries the occlusion.
-			                        _aoColors[i] = new Color (1, 1, 1, Color.Lerp (mmAmbientOcclusion.shadowColor * _aoDirtTextPixclColor, Color.white, _ao).grayscale);
+			                        _aoColors[i] = new Color (1, 1, 1, Color.Lerp (mmAmbientOcclusion.shadowColor * _aoDirtTexturePixelColor, Color.white, _ao).grayscale);
 			                    }
 			                    else
 			                    {
@@ -350,8 +347,8 @@ namespace VacuumShaders
 			            {
 			                // Sampled at the same terrain-wide UV as the other sources, not a
 			                // separate lightmap UV.
-			                Color _uv2PixelColor = lightMapTexture.GetPixelBilinear (orgMeshUVs[i].x, orgMeshUVs[i].y);
-			                _lightMapColors[i] = DecodeLightmap(_uv2PixelColor);
+			                Color _lightmapPixelColor = lightMapTexture.GetPixelBilinear (orgMeshUVs[i].x, orgMeshUVs[i].y);
+			                _lightMapColors[i] = DecodeLightmap(_lightmapPixelColor);
 			            
 			            }
 			        }
@@ -495,8 +492,8 @@ namespace VacuumShaders
 			                        
 			                        // Unlike the texture path, this centroid UV is not scaled by
 			                        // 0.999.
-			                        Color _uv2PixelColor = lightMapTexture.GetPixelBilinear ((orgUvs[k].x + orgUvs[kk].x + orgUvs[kkk].x) / 3.0f, (orgUvs[k].y + orgUvs[kk].y + orgUvs[kkk].y) / 3.0f);
-			                        _facedTriangleColors[++index] = DecodeLightmap(_uv2PixelColor);
+			                        Color _lightmapPixelColor = lightMapTexture.GetPixelBilinear ((orgUvs[k].x + orgUvs[kk].x + orgUvs[kkk].x) / 3.0f, (orgUvs[k].y + orgUvs[kk].y + orgUvs[kkk].y) / 3.0f);
+			                        _facedTriangleColors[++index] = DecodeLightmap(_lightmapPixelColor);
 			                    }
 			                }
 			            
@@ -680,8 +677,8 @@ namespace VacuumShaders
 			    List<int> _newTriangles = new List<int>(_orgMesh.triangles);
 			    List<Vector3> _newVertices = new List<Vector3>(_orgMesh.vertices);
 			
-			    int[] triangleDeleteList = null;
 			    int[] vertexDeleteList = null;
+			    int[] triangleDeleteList = null;
 			    
 			    // Both trimming lists are built from mmTerrainToMesh counts. They assume the mesh
 			    // came from GenerateTerrainChunkGrid with the same counts and an extra ring of one
@@ -692,12 +689,12 @@ namespace VacuumShaders
 			        // order: the whole first row (H+2), the first and last vertex of each of the
 			        // Vv middle rows, then the whole last row. Total 2H+2Vv+4. For H=Vv=4 that is
 			        // 20 of 36 vertices, leaving a 4x4 grid.
-			        triangleDeleteList = new int[ 2 * mmTerrainToMesh.vertexCountHorizontal +
+			        vertexDeleteList = new int[ 2 * mmTerrainToMesh.vertexCountHorizontal +
 			                                      2 * mmTerrainToMesh.vertexCountVertical + 4];
 			        int index = 0;
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountHorizontal + 2; i++)
 			        {
-			            triangleDeleteList[index++] = i;
+			            vertexDeleteList[index++] = i;
 			        }
 			        // startIndex sits on the last vertex of the previous row, so ++ lands on the
 			        // next row's first vertex and +H+1 on its last.
@@ -705,13 +702,13 @@ namespace VacuumShaders
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountVertical; i++)
 			        {
 			            startIndex++;
-			            triangleDeleteList[index++] = startIndex;
+			            vertexDeleteList[index++] = startIndex;
 			            startIndex = startIndex + mmTerrainToMesh.vertexCountHorizontal + 1;
-			            triangleDeleteList[index++] = startIndex;
+			            vertexDeleteList[index++] = startIndex;
 			        }
 			        for (int i = 1; i < mmTerrainToMesh.vertexCountHorizontal + 3; i++)
 			        {
-			            triangleDeleteList[index++] = startIndex + i;
+			            vertexDeleteList[index++] = startIndex + i;
 			        }
 			        
 			        
@@ -719,31 +716,31 @@ namespace VacuumShaders
 			        // first and last quad of each middle row, then the whole last quad row. Each
 			        // row of 2*(H+1) triangles splits as 2 + 2*(H-1) + 2. For H=Vv=4 that is 32 of
 			        // 50 triangles, leaving 18.
-			        vertexDeleteList = new int[ 4 * (mmTerrainToMesh.vertexCountHorizontal - 1) +
+			        triangleDeleteList = new int[ 4 * (mmTerrainToMesh.vertexCountHorizontal - 1) +
 			                                    4 * (mmTerrainToMesh.vertexCountVertical - 1) + 8 ];
 			        index = 0;
 			        startIndex = 0;
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountHorizontal + 1; i++)
 			        {
-			            vertexDeleteList[index++] = startIndex++;
-			            vertexDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
 			        }
 			        
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountVertical - 1; i++)
 			        {
-			            vertexDeleteList[index++] = startIndex++;
-			            vertexDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
 			            
 			            startIndex += 2 * (mmTerrainToMesh.vertexCountHorizontal - 1);
 			            
-			            vertexDeleteList[index++] = startIndex++;
-			            vertexDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
 			        }
 			        
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountHorizontal + 1; i++)
 			        {
-			            vertexDeleteList[index++] = startIndex++;
-			            vertexDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
+			            triangleDeleteList[index++] = startIndex++;
 			        }
 			    }
 			    else
@@ -752,7 +749,7 @@ namespace VacuumShaders
 			        // border-quad corner, 12*(H+1) + 12*(Vv-1) in all. Removing them from the back
 			        // needs them ascending, which holds only if the flat mesh numbers its vertices
 			        // in triangle order.
-			        triangleDeleteList = new int[ 12 * (mmTerrainToMesh.vertexCountHorizontal-1) +
+			        vertexDeleteList = new int[ 12 * (mmTerrainToMesh.vertexCountHorizontal-1) +
 			                                      12 * (mmTerrainToMesh.vertexCountVertical-1) +
 			                                      24];
 			        
@@ -760,79 +757,79 @@ namespace VacuumShaders
 			        
 			        // Index entries in one quad row: (H+1) quads * 2 triangles * 3 corners. For
 			        // H=4 that is 30.
-			        int tdLen = 6 * (mmTerrainToMesh.vertexCountHorizontal + 1);
-			        for (int i = 0; i < tdLen; i++)
+			        int rowEntryCount = 6 * (mmTerrainToMesh.vertexCountHorizontal + 1);
+			        for (int i = 0; i < rowEntryCount; i++)
 			        {
-			            triangleDeleteList[index++] = _newTriangles[i];
+			            vertexDeleteList[index++] = _newTriangles[i];
 			        }
 			        
-			        int indexForTriangleDeleteList = tdLen - 1;
+			        int indexForVertexDeleteList = rowEntryCount - 1;
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountVertical - 1 ; i++)
 			        {
 			            for (int j = 0; j < 6; j++)
 			            {
-			                indexForTriangleDeleteList++;
-			                 triangleDeleteList[index++] = _newTriangles[indexForTriangleDeleteList];
+			                indexForVertexDeleteList++;
+			                 vertexDeleteList[index++] = _newTriangles[indexForVertexDeleteList];
 			            }
-			            // Skips the interior quads of the row, 6*(H-1) = tdLen-12 entries, landing
-			            // just before the row's last quad.
-			            indexForTriangleDeleteList += tdLen - 6 * 2;
+			            // Skips the interior quads of the row, 6*(H-1) = rowEntryCount-12 entries,
+			            // landing just before the row's last quad.
+			            indexForVertexDeleteList += rowEntryCount - 6 * 2;
 			            
 			            for (int j = 0; j < 6; j++)
 			            {
-			                indexForTriangleDeleteList++;
-			                triangleDeleteList[index++] = _newTriangles[indexForTriangleDeleteList];
+			                indexForVertexDeleteList++;
+			                vertexDeleteList[index++] = _newTriangles[indexForVertexDeleteList];
 			            }
 			        }
 			        
-			        for (int i = 1; i < tdLen + 1; i++)
+			        for (int i = 1; i < rowEntryCount + 1; i++)
 			        {
-			            triangleDeleteList[index++] = _newTriangles[indexForTriangleDeleteList + i];
+			            vertexDeleteList[index++] = _newTriangles[indexForVertexDeleteList + i];
 			        }
 			        
 			        
-			        vertexDeleteList = new int[ 4 * (mmTerrainToMesh.vertexCountHorizontal - 1) +
+			        triangleDeleteList = new int[ 4 * (mmTerrainToMesh.vertexCountHorizontal - 1) +
 			                                    4 * (mmTerrainToMesh.vertexCountVertical - 1) + 8 ];
 			        
 			        index = 0;
-			        int dd = 0;
+			        int triangleNumber = 0;
 			        
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountHorizontal+1; i++)
 			        {
-			            vertexDeleteList[index++] = dd++;
-			            vertexDeleteList[index++] = dd++;
+			            triangleDeleteList[index++] = triangleNumber++;
+			            triangleDeleteList[index++] = triangleNumber++;
 			        }
 			        
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountVertical - 1; i++)
 			        {
-			            vertexDeleteList[index++] = dd++;
-			            vertexDeleteList[index++] = dd++;
+			            triangleDeleteList[index++] = triangleNumber++;
+			            triangleDeleteList[index++] = triangleNumber++;
 			            
-			            dd += 2 * (mmTerrainToMesh.vertexCountHorizontal - 1);
+			            triangleNumber += 2 * (mmTerrainToMesh.vertexCountHorizontal - 1);
 			            
-			            vertexDeleteList[index++] = dd++;
-			            vertexDeleteList[index++] = dd++;
+			            triangleDeleteList[index++] = triangleNumber++;
+			            triangleDeleteList[index++] = triangleNumber++;
 			        }
 			        
 			        for (int i = 0; i < mmTerrainToMesh.vertexCountHorizontal+1; i++)
 			        {
-			            vertexDeleteList[index++] = dd++;
-			            vertexDeleteList[index++] = dd++;
+			            triangleDeleteList[index++] = triangleNumber++;
+			            triangleDeleteList[index++] = triangleNumber++;
 			        }
 			    }
 			    
 			    
 			    
 			    //Triangle Cleanup of edges
-			    for (int i = vertexDeleteList.Length - 1; i >= 0; i--)
+			    for (int i = triangleDeleteList.Length - 1; i >= 0; i--)
 			    {
-			        int vertexToRemove = vertexDeleteList[i];
+			        int triangleToRemove = triangleDeleteList[i];
 			        
 			        // Each triangle owns entries 3t..3t+2, removed highest first. Walking the list
 			        // backwards keeps every triangle still to be removed at its original position.
-			        _newTriangles.RemoveAt(vertexToRemove * 3 + 2);
-			        _newTriangles.RemoveAt(vertexToRemove * 3 + 1);
-			        _newTriangles.RemoveAt(vertexToRemove * 3);
+			        _newTriangles.RemoveAt(triangleToRemove * 3 + 2);
+			        _newTriangles.RemoveAt(triangleToRemove * 3 + 1);
+			        _newTriangles.RemoveAt(triangleToRemove * 3);
 			    }
 			    
 			    //Triangle/Vertex index relink
@@ -889,11 +886,11 @@ namespace VacuumShaders
 			    }
 			    
 			    //Vertex Cleanup of vertices
-			    for (int i = triangleDeleteList.Length - 1; i >= 0; i--)
+			    for (int i = vertexDeleteList.Length - 1; i >= 0; i--)
 			    {
 			        // Removal runs from the back so the indices still to be removed are not
 			        // shifted. The list must stay ascending.
-			        int vertexToRemove = triangleDeleteList[i];
+			        int vertexToRemove = vertexDeleteList[i];
 			        
 			        _newVertices.RemoveAt(vertexToRemove);
 			    }
@@ -909,35 +906,35 @@ namespace VacuumShaders
 			    
 				if (_keepUV || _keepUV2)
 				{
-				    for (int i = triangleDeleteList.Length - 1; i >= 0; i--)
+				    for (int i = vertexDeleteList.Length - 1; i >= 0; i--)
 				    {
-				        int vertexToRemove = triangleDeleteList[i];
+				        int vertexToRemove = vertexDeleteList[i];
 				        _newUVs.RemoveAt(vertexToRemove);
 				    }
 				}
 			    
 			    if (_keepNormal)
 			    {
-			        for (int i = triangleDeleteList.Length - 1; i >= 0; i--)
+			        for (int i = vertexDeleteList.Length - 1; i >= 0; i--)
 			        {
-			            int vertexToRemove = triangleDeleteList[i];
+			            int vertexToRemove = vertexDeleteList[i];
 			            _newNormals.RemoveAt(vertexToRemove);
 			        }
 			    }
 			    if (_keepTangent)
 			    {
-			        for (int i = triangleDeleteList.Length - 1; i >= 0; i--)
+			        for (int i = vertexDeleteList.Length - 1; i >= 0; i--)
 			        {
-			            int vertexToRemove = triangleDeleteList[i];
+			            int vertexToRemove = vertexDeleteList[i];
 			            _newTangents.RemoveAt(vertexToRemove);
 			        }
 			    }
 			    
 			    if (_keepColor)
 			    {
-			        for (int i = triangleDeleteList.Length - 1; i >= 0; i--)
+			        for (int i = vertexDeleteList.Length - 1; i >= 0; i--)
 			        {
-			            int vertexToRemove = triangleDeleteList[i];
+			            int vertexToRemove = vertexDeleteList[i];
 			            _newColors.RemoveAt(vertexToRemove);
 			        }
 			    }
